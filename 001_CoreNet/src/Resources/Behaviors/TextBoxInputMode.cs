@@ -1,0 +1,16 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interactivity;
+
+namespace CoreNet.Resources.Behaviors
+{
+    /// <summary>
+    /// Input modes for text boxes; None is the default.
+    /// </summary>
+    public enum TextBoxInputMode
+    {
+        None,
+        DecimalInput,
+        DigitInput
+    }
+}
