@@ -386,6 +386,7 @@ namespace CoreNet.ImageGen
         public Counter()
             : base(null, 0)
         {
+            obj = new TextWrapper();
 
         }
     }

@@ -564,6 +564,7 @@ namespace CoreNet.ImageGen
         public Date()
             : base(null, 0)
         {
+            obj = new TextWrapper();
 
         }
     }

@@ -10,9 +10,7 @@ using System.Windows.Media;
 using JasmineWrapper;
 using JasmineWrapper.ImageGen;
 using CoreNet.Common;
-using CoreNet.Graphs;
 using CoreNet.ImageGen.Screen;
-using CoreNet.IO;
 
 namespace CoreNet.ImageGen
 {

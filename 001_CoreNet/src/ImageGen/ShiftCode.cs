@@ -13,8 +13,7 @@ using System.Xml.Linq;
 namespace CoreNet.ImageGen
 {
     /// <summary>
-    /// Date shift code. It has no wrapper of its own, so obj must be set to a TextWrapper before
-    /// any font, size or color member is used.
+    /// Date shift code. Its font, size and color live in the TextWrapper its constructor creates.
     /// </summary>
     public class ShiftCode : imagesBase
     {
@@ -75,6 +74,7 @@ namespace CoreNet.ImageGen
 
         public ShiftCode() : base(null, 0)
         {
+            obj = new TextWrapper();
         }
 
         /// <summary>

@@ -367,7 +367,7 @@ namespace CoreNet.ImageGen
             NotifyPropertyChanged("error");
         }
 
-        protected void NotifyPropertyChanged(string info)
+        protected void NotifyPropertyChanged([CallerMemberName] string info = "")
         {
             if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs(info));
         }

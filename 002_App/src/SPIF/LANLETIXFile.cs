@@ -323,6 +323,8 @@ namespace SPIF
                 {
                     _skipData = new byte[skipDataLen];
                     _str.Read(_skipData, 0, (int)skipDataLen);
+                    // Write pads the skip data to a multiple of 4; the padding is skipped.
+                    _str.Seek((4 - skipDataLen % 4) % 4, SeekOrigin.Current);
                 }
 
                 uint payloadLen = r.ReadUInt32();

@@ -1,0 +1,59 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Threading;
+using App;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// A socat pseudo-terminal pair: the driver opens the host end, the test reads the unit end.
+    /// </summary>
+    public sealed class PtyPair : IDisposable
+    {
+        private readonly Process _socat;
+        private readonly string _dir = Directory.CreateTempSubdirectory().FullName;
+
+        public string Host => Path.Combine(_dir, "host");
+        public SerialPort Unit { get; }
+
+        public PtyPair()
+        {
+            string unit = Path.Combine(_dir, "unit");
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={Host} pty,raw,echo=0,link={unit}");
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!(File.Exists(Host) && File.Exists(unit)) && sw.ElapsedMilliseconds < 5000)
+                Thread.Sleep(50);
+            Unit = new SerialPort(unit, 115200) { ReadTimeout = 5000, NewLine = "\n" };
+            Unit.Open();
+        }
+
+        public void Dispose()
+        {
+            Unit.Close();
+            _socat.Kill();
+            _socat.WaitForExit();
+        }
+    }
+
+    public class SerialDriverTests
+    {
+        [Fact]
+        public void QueuedCommandReachesTheUnit()
+        {
+            using (PtyPair pty = new PtyPair())
+            {
+                SerialDriver driver = new SerialDriver(pty.Host);
+                driver.Serial.Open();
+                driver.Open();
+
+                driver.WriteDataSync("import os", false);
+
+                Assert.Equal("import os", pty.Unit.ReadLine());
+                driver.Close();
+            }
+        }
+    }
+}
