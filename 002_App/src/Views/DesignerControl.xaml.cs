@@ -13,11 +13,9 @@ using System.Xml;
 using CoreNet.ImageGen;
 using CoreNet.Common;
 using App.Resources.Helpers;
-using App.I18N;
 using System.Windows.Threading;
 using System.Windows.Media;
 using App.Models;
-using App.Resources.ViewModels.Pages;
 using System.IO.Compression;
 
 

@@ -4,7 +4,6 @@ using System.IO.Ports;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using EX;
 using System.Threading.Tasks;
 using System.Windows.Media;
 

@@ -1,4 +1,5 @@
 using CoreNet;
+using Logger = CoreNet.Logger;
 using System;
 using System.ComponentModel;
 using System.Data;
