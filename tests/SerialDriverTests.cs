@@ -55,5 +55,28 @@ namespace Tests
                 driver.Close();
             }
         }
+
+        [Fact]
+        public void WriteDataSyncKeepsTheOrderAndCloseStopsTheWorker()
+        {
+            using (PtyPair pty = new PtyPair())
+            {
+                SerialDriver driver = new SerialDriver(pty.Host);
+                driver.Serial.Open();
+                driver.Open();
+
+                Assert.False(driver.WriteDataSync("from pyb import RTC", true));
+                Assert.False(driver.WriteDataSync("rtc = RTC()", true));
+                Assert.False(driver.WriteDataSync("DB.UpdateParams()", true));
+                Assert.Equal("from pyb import RTC", pty.Unit.ReadLine());
+                Assert.Equal("rtc = RTC()", pty.Unit.ReadLine());
+                Assert.Equal("DB.UpdateParams()", pty.Unit.ReadLine());
+
+                driver.Close();
+                Assert.False(driver.isOpen());
+                Assert.False(driver.Serial.IsOpen);
+                Assert.False(driver.WriteDataAsync("import machine"));
+            }
+        }
     }
 }

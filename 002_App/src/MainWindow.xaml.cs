@@ -352,6 +352,7 @@ namespace App
             ConnectionLabel4.Visibility = Visibility.Collapsed;
             ConnectionLabel5.Visibility = Visibility.Collapsed;
             ConsoleButton.IsEnabled = false;
+            ConsolePanel.Visibility = Visibility.Collapsed;
             Indicator.ConnectedColor.Color = Colors.Gray;
             NotFullyConnected = true;
             Logger.Log(CoreNet.Logger.LoggingLevel.Info, " Device Connect: {0}", "Disconnected");

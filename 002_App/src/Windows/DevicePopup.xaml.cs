@@ -129,8 +129,8 @@ namespace App.Windows
             if (Comport.SelectedIndex != -1)
             {
                 
-                // A new SerialPort is only built when none exists or the selected name matches the
-                // current one; it is opened later in SetTimeTask.
+                // A new SerialPort is built for the selected name on every connect; it is opened
+                // later in SetTimeTask.
                 if (_parent.Port == null)
                 {
                     _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Info, " Device Connect: {0}", "Port wasn't initiated. Initiating the Port");
@@ -140,7 +140,6 @@ namespace App.Windows
                 }
                 else
                 {
-                    if (PortNames[Comport.SelectedIndex].Equals(_parent.Port.PortName))
                     {
                         try
                         {
@@ -271,8 +270,10 @@ namespace App.Windows
                     {
                         _parent.CurrentDrive = drive.Name;
                         _parent.SettingsINIPath = _parent.CurrentDrive + "Settings/Settings.ini";
-                        _parent.LoadWifiPath = _parent.CurrentDrive + _parent.LoadWifiPath;
-                        _parent.SaveWifiPath = _parent.CurrentDrive + _parent.SaveWifiPath;
+                        // The paths are taken relative to the drive again, so a reconnect does not
+                        // prefix a drive twice.
+                        _parent.LoadWifiPath = _parent.CurrentDrive + _parent.LoadWifiPath.Substring(Path.GetPathRoot(_parent.LoadWifiPath).Length);
+                        _parent.SaveWifiPath = _parent.CurrentDrive + _parent.SaveWifiPath.Substring(Path.GetPathRoot(_parent.SaveWifiPath).Length);
                         // VolumeLabel throws on a drive that is not ready, so the label is only
                         // read when IsReady is true.
                         if (drive.IsReady == true)

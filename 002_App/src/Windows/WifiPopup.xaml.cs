@@ -25,8 +25,9 @@ namespace App.Windows
 
         /// <summary>
         /// Sends band, SSID and security as separate console commands, in that order.
-        /// resultResponse is 1 only when the port exists, is open and the import got a reply; a
-        /// missing reply to a later command is logged but does not stop the sequence.
+        /// resultResponse is 1 only when the port exists, is open and every command got a reply; a
+        /// missing reply to a later command is logged and sets it to 0, but does not stop the
+        /// sequence.
         /// </summary>
         private async Task SaveTask(string password)
         {
@@ -48,6 +49,7 @@ namespace App.Windows
                         return;
                     }
 
+                    resultResponse = 1;
                     // The console is off while the commands run and is turned back on once they
                     // have all been sent.
                     _parent.ConsoleEnabled = false;
@@ -106,7 +108,6 @@ namespace App.Windows
 
                     _parent.ConsoleEnabled = true;
                     _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Info, " WIFI Settings: {0}", "Commands are sent");
-                    resultResponse = 1;
                 }
                 else
                 {
