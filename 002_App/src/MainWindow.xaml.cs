@@ -284,15 +284,14 @@ namespace App
         }
 
         /// <summary>
-        /// Application update: once the update is started on the unit (50 %), moves the progress
-        /// on each second; at 100 the update is over.
+        /// Application update: moves the progress on each second, between the steps the upgrade
+        /// windows set themselves; at 100 the update is over.
         /// </summary>
         public void SetTimer2()
         {
             bTimer = new System.Timers.Timer(1000);
             bTimer.Elapsed += (sender, e) =>
             {
-                if (UpgradePage.ProgressPercentageApp < 50) return;
                 UpgradePage.ProgressPercentageApp = Math.Min(100, UpgradePage.ProgressPercentageApp + 1);
                 if (UpgradePage.ProgressPercentageApp < 100) return;
                 UpgradePage.UpgradeAppInProgress = false;
@@ -413,11 +412,13 @@ namespace App
 
         private void EngUpgradeButton_Click(object sender, RoutedEventArgs e)
         {
+            _upgradeWindow.DataContext = UpgradePage;
             _upgradeWindow.Show();
         }
 
         private void UpgradeAllButton_Click(object sender, RoutedEventArgs e)
         {
+            UpgradeAllWindow.DataContext = UpgradePage;
             UpgradeAllWindow.Show();
         }
 

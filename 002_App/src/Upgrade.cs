@@ -469,7 +469,7 @@ namespace App
 
                         if (vid_Token != -1)
                         {
-                            VendorID = xx.Substring(vid_Token + 1 + vid_string.Length, 3);
+                            VendorID = xx.Substring(vid_Token + vid_string.Length, 4);
                         }
 
                         if (pid_Token != -1)
@@ -507,7 +507,7 @@ namespace App
 
                         if (vid_Token != -1)
                         {
-                            VendorID = xx.Substring(vid_Token + 1 + vid_string.Length, 3);
+                            VendorID = xx.Substring(vid_Token + vid_string.Length, 4);
                         }
 
                         if (pid_Token != -1)

@@ -70,6 +70,14 @@ namespace App.Windows
         }
 
 
+        private void ChooseZipButton_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Filter = "Zip files (*.zip)|*.zip" };
+            if (dialog.ShowDialog() != true) return;
+            this._parent.UpgradePage.OpenPathZip = dialog.FileName;
+            this._parent.UpgradePage.FileNameZip = dialog.SafeFileName;
+        }
+
         void Button_Click_ClosePopup(object sender, RoutedEventArgs e)
         {
             this._parent.Logger.Log(Logger.LoggingLevel.Verbose, " Upgrade: {0}", "Closing Upgrade Window");
@@ -94,13 +102,13 @@ namespace App.Windows
             {
                 unsafe
                 {
-                    fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem]))
+                    fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem] + "\0"))
                         this._parent.UpgradeWrapper.CurrDFUName = (sbyte*)ptr;
                 }
             }
             unsafe
             {
-                fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.OpenPath))
+                fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.OpenPath + "\0"))
                     this._parent.UpgradePage.UpgradeSucceessfullyStarted = this._parent.UpgradeWrapper.Upgrade((sbyte*)ptr);
             }
 
@@ -203,7 +211,7 @@ namespace App.Windows
                     {
                         unsafe
                         {
-                            fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem]))
+                            fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem] + "\0"))
                                 this._parent.UpgradeWrapper.CurrDFUName = (sbyte*)ptr;
                         }
                     }
@@ -221,7 +229,7 @@ namespace App.Windows
                     }
                     unsafe
                     {
-                        fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.OpenPath))
+                        fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.OpenPath + "\0"))
                             this._parent.UpgradePage.UpgradeSucceessfullyStarted = this._parent.UpgradeWrapper.Upgrade((sbyte*)ptr);
                     }
                 }));
@@ -252,7 +260,7 @@ namespace App.Windows
             {
                 unsafe
                 {
-                    fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem]))
+                    fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem] + "\0"))
                         this._parent.UpgradeWrapper.CurrDFUName = (sbyte*)ptr;
                 }
             }
@@ -269,7 +277,7 @@ namespace App.Windows
             }
             unsafe
             {
-                fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.OpenPath))
+                fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.OpenPath + "\0"))
                     this._parent.UpgradePage.UpgradeSucceessfullyStarted = this._parent.UpgradeWrapper.Upgrade((sbyte*)ptr);
             }
         }
@@ -945,13 +953,13 @@ namespace App.Windows
                 {
                     unsafe
                     {
-                        fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem]))
+                        fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem] + "\0"))
                             this._parent.UpgradeWrapper.CurrDFUName = (sbyte*)ptr;
                     }
                 }
                 unsafe
                 {
-                    fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.OpenPath))
+                    fixed (byte* ptr = System.Text.Encoding.ASCII.GetBytes(this._parent.UpgradePage.OpenPath + "\0"))
                         this._parent.UpgradePage.UpgradeSucceessfullyStarted = this._parent.UpgradeWrapper.Upgrade((sbyte*)ptr);
                 }
                 this._parent.Logger.Log(Logger.LoggingLevel.Info, " Restore: {0} ", "System restore is succesfully initiated");

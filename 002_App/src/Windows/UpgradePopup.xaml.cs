@@ -101,6 +101,22 @@ namespace App.Windows
             }
         }
 
+        private void ChooseButton_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Filter = "DFU files (*.dfu)|*.dfu" };
+            if (dialog.ShowDialog() != true) return;
+            _parent.UpgradePage.OpenPath = dialog.FileName;
+            _parent.UpgradePage.FileName = dialog.SafeFileName;
+        }
+
+        private void ChooseZipButton_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Filter = "Zip files (*.zip)|*.zip" };
+            if (dialog.ShowDialog() != true) return;
+            _parent.UpgradePage.OpenPathZip = dialog.FileName;
+            _parent.UpgradePage.FileNameZip = dialog.SafeFileName;
+        }
+
         private void ExitDFUButton_Click(object sender, RoutedEventArgs e)
         {
             if (_parent.UpgradeWrapper.ExitDFU() == true)
@@ -144,7 +160,7 @@ namespace App.Windows
             }
             if(_parent.UpgradePage.UsbNames.Count!=0)
             {
-                byte[] ToBytes = System.Text.Encoding.ASCII.GetBytes(_parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem]);
+                byte[] ToBytes = System.Text.Encoding.ASCII.GetBytes(_parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem] + "\0");
                 unsafe
                 {
                     fixed (byte* p = ToBytes)
@@ -154,7 +170,7 @@ namespace App.Windows
                 }
             }
 
-            byte[] ToBytesPath = System.Text.Encoding.ASCII.GetBytes(_parent.UpgradePage.OpenPath);
+            byte[] ToBytesPath = System.Text.Encoding.ASCII.GetBytes(_parent.UpgradePage.OpenPath + "\0");
             unsafe
             {
                 fixed (byte* p = ToBytesPath)
