@@ -146,8 +146,8 @@ namespace JasmineWrapper
         }
 
         /// <summary>
-        /// A blank image of the label's size: the width the file stores (else its background's), the
-        /// height its XML gives (else its background's).
+        /// A blank image of the label's size: the width and height its XML gives, else the width
+        /// the file stores and its background's size.
         /// </summary>
         public Image RenderFileFromBuffer(byte[] file, int xDpi, int yDpi)
         {
@@ -155,14 +155,17 @@ namespace JasmineWrapper
             if (file == null || xDpi <= 0 || yDpi <= 0 || igFile.Load(new MemoryStream(file)) != RESULT.OK)
                 return default(Image);
             Image background = igFile.Background;
-            double width = igFile.WidthInches;
-            double height = 0;
-            if (width == 0 && background.data != null) width = background.width / background.dpi_x;
             byte[] xml;
             igFile.GetXml(out xml);
-            XElement heightEl = xml == null ? null : XElement.Parse(Encoding.ASCII.GetString(xml)).Elements("parameter").FirstOrDefault(e => e.Attribute("Height") != null);
-            if (heightEl == null || !double.TryParse(heightEl.Attribute("Height").Value, out height))
-                height = background.data != null ? background.height / background.dpi_y : 0;
+            XElement root = xml == null ? null : XElement.Parse(Encoding.ASCII.GetString(xml));
+            Func<string, double, double> size = (name, fallback) =>
+            {
+                double inches;
+                XAttribute attribute = root == null ? null : root.Elements("parameter").Attributes(name).FirstOrDefault();
+                return attribute != null && double.TryParse(attribute.Value, out inches) ? inches : fallback;
+            };
+            double width = size("Width", igFile.WidthInches > 0 || background.data == null ? igFile.WidthInches : background.width / background.dpi_x);
+            double height = size("Height", background.data == null ? 0 : background.height / background.dpi_y);
             if (width <= 0 || height <= 0) return default(Image);
             return Image.Blank(width, height, xDpi, yDpi);
         }

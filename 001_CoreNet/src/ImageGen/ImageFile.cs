@@ -292,7 +292,8 @@ namespace CoreNet.ImageGen
             // Cleared only after the input was resolved and parsed, so malformed XML throws and
             // leaves the current items in place.
             imgObjs.Clear();
-            foreach (var node in doc.Root.Elements())
+            // The root itself is the "MSG" element that holds the page size.
+            foreach (var node in doc.Root.Elements().Prepend(doc.Root))
             {
                 // Unknown element names are skipped.
                 switch (node.Name.ToString())
@@ -329,7 +330,7 @@ namespace CoreNet.ImageGen
                         break;
 
                     case "Image":
-                        Image i1 = new Image(true);
+                        Image i1 = new Image(true, this);
                         i1.LoadNode(node);
                         i1.good_to_save = true;
                         imgObjs.Add(imgObjs.Count, i1);

@@ -174,10 +174,11 @@ namespace CoreNet.ImageGen
             if (r != RESULT.SUCCESS)
                 return r;
             // Any earlier error is cleared on a successful load. The display name is then set
-            // again if the font value is a registered key.
+            // again to the registered name whose path the font value holds.
             error = null;
-            if (Fonts.ContainsKey(font_Type))
-                font_disp = font_Type;
+            var fontName = Fonts.FirstOrDefault(f => f.Value == font_Type).Key;
+            if (fontName != null)
+                font_disp = fontName;
 
             return RESULT.SUCCESS;
         }

@@ -207,7 +207,7 @@ namespace CoreNet.ImageGen
                     {
                         error = null;
                         xError = 0;
-                        OutOfBoundY = 0;
+                        OutOfBoundX = 0;
                     }
                     else
                     {
@@ -230,7 +230,7 @@ namespace CoreNet.ImageGen
                     obj.y = Math.Max(0, pos);
 
                 _y_Position = value;
-                if (Ig != null && img.dpi_x != 0)
+                if (Ig != null && img.dpi_y != 0)
                     if (obj.y > Ig.HeightInches)
                     {
                         error = "Y Position Out of Bound";
@@ -246,7 +246,7 @@ namespace CoreNet.ImageGen
                     {
                         error = null;
                         yError = 0;
-                        OutOfBoundX = 0;
+                        OutOfBoundY = 0;
                     }
                     else
                     {
@@ -526,11 +526,13 @@ namespace CoreNet.ImageGen
                     info.SetValue(this, data, null);
                 }
 
-            // This reads each intensity back out of the loaded packed color, so ColorMapping and
-            // colormap must hold the same channels in the same order. If not, the index runs past
-            // colormap or picks the wrong shift.
+            // This reads each intensity back out of the packed color the element was saved with (the
+            // colormap inserts above reset color), so ColorMapping and colormap must hold the same
+            // channels in the same order. If not, the index runs past colormap or picks the wrong
+            // shift.
+            var savedColor = element.Elements("parameter").Attributes("color").Select(a => Convert.ToInt64(a.Value, 16)).DefaultIfEmpty(color).First();
             for (var i = 0; i < ColorMapping.Count; i++)
-                ColorMapping[i].Intensity = (byte) ((color >> colormap[i].shift) & 0xff);
+                ColorMapping[i].Intensity = (byte) ((savedColor >> colormap[i].shift) & 0xff);
 
             var kcmyColor = new CmykColor {Key = 0, Cyan = 0, Magenta = 0, Yellow = 0};
 
@@ -581,6 +583,13 @@ namespace CoreNet.ImageGen
                 result = obj.FillIgObj(Ig.IgFile, data);
             else
                 return RESULT.CG_GENERIC_ERROR;
+            // The ink list is rebuilt from the loaded colormap and color; each Add repacks color
+            // from the list, which gives back the loaded value.
+            var loadedMap = colormap;
+            var loadedColor = color;
+            ColorMapping.Clear();
+            foreach (var map in loadedMap ?? new Color2ByteMap[0])
+                ColorMapping.Add(new ColorMap {Color = map.Color, Intensity = (byte) ((loadedColor >> map.shift) & 0xff)});
             // These fields are set directly, so the x/y setters neither rewrite obj.x/obj.y nor
             // rerun the bound checks. Values are rounded to four places.
             _y_Position = Math.Round(obj.y, 4).ToString();

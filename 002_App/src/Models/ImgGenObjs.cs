@@ -60,6 +60,6 @@ namespace App.Models
 
         #endregion INotifyPropertyChanged
 
-        public string Name = "";
+        public string Name { get; set; } = "";
     }
 }

@@ -720,6 +720,9 @@ namespace App.Views
             IgFile.HeightInches = 0.56; 
             maxIgHeight = IgFile.HeightInches * RenderDpi;
             maxIgWidth = IgFile.WidthInches * RenderDpi;
+            // Saved like a new label, under its name in the user's Documents folder.
+            IgFile.OpenedFilePath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), IgFile.Name + ".ig");
+            SaveEnable = true;
             #region Some copy
             //Enable squares
             foreach (var img in ImgTypes)
@@ -783,6 +786,56 @@ namespace App.Views
             }
             SmartRuler();
             UpdateIGDim();
+        }
+
+        /// <summary>
+        /// Asks for a file path with the dialog; false when the user cancels.
+        /// </summary>
+        private static bool AskPath(FileDialog dialog, string filter, out string path)
+        {
+            dialog.Filter = filter;
+            path = dialog.ShowDialog() == true ? dialog.FileName : null;
+            return path != null;
+        }
+
+        private void OpenButton_Click(object sender, RoutedEventArgs e)
+        {
+            string path;
+            if (!AskPath(new OpenFileDialog(), "IG files (*.ig)|*.ig", out path)) return;
+            OpenPath = path;
+            OpenCommand.Execute(null);
+        }
+
+        private void ImportButton_Click(object sender, RoutedEventArgs e)
+        {
+            string path;
+            if (!AskPath(new OpenFileDialog(), "Zipped labels (*.zip)|*.zip", out path)) return;
+            OpenPath = path;
+            ConvertCommand.Execute(null);
+        }
+
+        private void SaveAsButton_Click(object sender, RoutedEventArgs e)
+        {
+            string path;
+            if (!AskPath(new SaveFileDialog(), "IG files (*.ig)|*.ig", out path)) return;
+            SavePath = path;
+            SaveAsCommand.Execute(null);
+        }
+
+        private void BackgroundButton_Click(object sender, RoutedEventArgs e)
+        {
+            string path;
+            if (!AskPath(new OpenFileDialog(), "Image files (*.bmp;*.png;*.jpg;*.jpeg)|*.bmp;*.png;*.jpg;*.jpeg", out path)) return;
+            BackgroundPath = path;
+            OpenBackgroundCommand.Execute(null);
+        }
+
+        private void SaveBmpButton_Click(object sender, RoutedEventArgs e)
+        {
+            string path;
+            if (!AskPath(new SaveFileDialog(), "Bitmap files (*.bmp)|*.bmp", out path)) return;
+            BmpPath = path;
+            SaveBmpCommand.Execute(null);
         }
 
         private void OpenBackgroundFile()
