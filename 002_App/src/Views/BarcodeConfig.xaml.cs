@@ -364,6 +364,7 @@ namespace App.Views
                 _parent.WaitWindow.RedText.Foreground = new SolidColorBrush(Colors.Red);
                 _parent.WaitWindow.Description.Text = "Generating the QR Code is not allowed! All enabled data fields must be filled with proper data, no empty data fields must be present.";
                 _parent.WaitWindow.OK.IsEnabled = true;
+                return;
             }
 
             IgFile = new ImageFile(NewName);
@@ -821,6 +822,9 @@ namespace App.Views
         }
         public void GenerateFromCSVButton_Click(object sender, RoutedEventArgs e)
         {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Filter = "CSV files (*.csv)|*.csv" };
+            if (dialog.ShowDialog() != true) return;
+            OpenPathCsv = dialog.FileName;
             _parent.WaitWindow.Title = "Processing...";
             _parent.WaitWindow.RedText.Text = "QR Code is being generated!";
             _parent.WaitWindow.RedText.Foreground = new SolidColorBrush(Colors.Blue);
