@@ -279,6 +279,7 @@ namespace App
                 UpgradePage.UpgradeComplete = true;
                 UpgradePage.UpgradeInProgress = false;
                 ((System.Timers.Timer)sender).Stop();
+                aTimer = null;
             };
             aTimer.Start();
         }
