@@ -205,13 +205,7 @@ namespace App
         /// </summary>
         public bool WaitResponse(int ms)
         {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!recieved_data.Contains(">>>"))
-            {
-                if (sw.ElapsedMilliseconds >= ms) return false;
-                Thread.Sleep(10);
-            }
-            return true;
+            return WaitFor(() => recieved_data.Contains(">>>"), ms);
         }
 
         /// <summary>
@@ -219,8 +213,13 @@ namespace App
         /// </summary>
         public bool WaitResponseNotExecuted(int ms)
         {
+            return WaitFor(() => recieved_data != "", ms);
+        }
+
+        private static bool WaitFor(Func<bool> arrived, int ms)
+        {
             Stopwatch sw = Stopwatch.StartNew();
-            while (recieved_data == "")
+            while (!arrived())
             {
                 if (sw.ElapsedMilliseconds >= ms) return false;
                 Thread.Sleep(10);
