@@ -193,12 +193,11 @@ namespace CoreNet.ImageGen
             double height = 0;
             double.TryParse(this.image_Width, out width);
             double.TryParse(this.image_Height, out height);
-            // The check uses >=, so an element whose right or bottom edge lands exactly on the
-            // page edge is rejected. Unparsable width or height counts as 0 here, so only the
-            // position is tested.
-            if (this.obj.x + width >= Ig.WidthInches)
+            // An element whose right or bottom edge lands exactly on the page edge still fits.
+            // Unparsable width or height counts as 0 here, so only the position is tested.
+            if (this.obj.x + width > Ig.WidthInches)
             { error = "Object Width Out of Bound"; return; }
-            if (this.obj.y + height >= Ig.HeightInches)
+            if (this.obj.y + height > Ig.HeightInches)
             { error = "Object Height Out of Bound"; return; }
             error = null;
             string tmp = image_Path;

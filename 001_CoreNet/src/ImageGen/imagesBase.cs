@@ -299,6 +299,8 @@ namespace CoreNet.ImageGen
             set
             {
                 _enableRender = value;
+                // The designer's canvas hides an element whose flag is cleared.
+                NotifyPropertyChanged("EnableRender");
                 if (_enableRender)
                     Task.Factory.StartNew(() => { Render(); });
             }

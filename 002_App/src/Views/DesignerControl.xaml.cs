@@ -1056,6 +1056,7 @@ namespace App.Views
 
             GridXStartViewPort = tempXStart;
             GridYStartViewPort = tempYStart;
+            gridBackgroundBrush.Viewport = new Rect(GridXStartViewPort, GridYStartViewPort, GridXViewPort, GridYViewPort);
 
             UpdateIGDim();
 
@@ -1363,8 +1364,8 @@ namespace App.Views
             uint sysDpiXint, sysDpiYint;
             CoreNet.Common.Helpers.GetSystemDpi(out sysDpiXint, out sysDpiYint);
 
-            _xScale = RenderDpi * Scale;
-            _yScale = RenderDpi * Scale;
+            _xScale = sysDpiXint * Scale;
+            _yScale = sysDpiYint * Scale;
 
             KeyValuePair<int, CoreNet.ImageGen.imagesBase> rawdata = (KeyValuePair<int, CoreNet.ImageGen.imagesBase>)((sender as ListBoxItem).Content);
 
@@ -1614,8 +1615,7 @@ namespace App.Views
                             if (CutObject.Value != null)
                             {
                                 var data = (CoreNet.ImageGen.imagesBase)(CutObject.Value.Clone());
-                                IgFile.imgObjs.Remove(CutObject.Key);
-                                IgFile.imgObjs.Add(CutObject.Key, data);
+                                PasteCut(data);
                                 NotifyPropertyChanged("IgFile.imgObjs");
                                 data.EnableRender = true;
                                 // Once a cut has been pasted, the same object becomes the copy
@@ -1654,7 +1654,7 @@ namespace App.Views
             {
                 CopyObject = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>();
                 CutObject = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>(((KeyValuePair<int, CoreNet.ImageGen.imagesBase>)ObjectsList.SelectedItem).Key, (CoreNet.ImageGen.imagesBase)((KeyValuePair<int, CoreNet.ImageGen.imagesBase>)ObjectsList.SelectedItem).Value.Clone());
-                // Removing the key here is what lets the later paste add under the same key.
+                // Removing the key here lets the later paste add under the same key while it is free.
                 IgFile.imgObjs.Remove((CutObject).Key);
                 NotifyPropertyChanged("IgFile.imgObjs");
 
@@ -1662,6 +1662,19 @@ namespace App.Views
                 paste.IsEnabled = true;
 
             }
+        }
+
+        /// <summary>
+        /// Puts the cut object's clone back under its own key. Ctrl+X leaves the object in place,
+        /// so it is taken out first. A key that an Add took after the Cut button stays with that
+        /// object, and the clone then takes the largest key plus one.
+        /// </summary>
+        private void PasteCut(CoreNet.ImageGen.imagesBase data)
+        {
+            CoreNet.ImageGen.imagesBase held;
+            if (IgFile.imgObjs.TryGetValue(CutObject.Key, out held) && held == CutObject.Value)
+                IgFile.imgObjs.Remove(CutObject.Key);
+            IgFile.imgObjs.Add(IgFile.imgObjs.ContainsKey(CutObject.Key) ? IgFile.imgObjs.Aggregate((l, r) => l.Key > r.Key ? l : r).Key + 1 : CutObject.Key, data);
         }
 
         private void copy_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -1720,8 +1733,7 @@ namespace App.Views
                     data.y_Position = "0.0";
                     PasteCountY = 0;
                 }
-                // The Cut button removed this key, and the clone goes back in under it.
-                IgFile.imgObjs.Add(CutObject.Key, data);
+                PasteCut(data);
                 NotifyPropertyChanged("IgFile.imgObjs");
                 data.EnableRender = true;
                 CopyObject = CutObject;
