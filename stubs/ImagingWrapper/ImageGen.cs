@@ -243,6 +243,9 @@ namespace JasmineWrapper.ImageGen
             WriteBytes(w, icon);
             w.Write(width);
             w.Write(height);
+            // The picture itself goes into the label too: the file at the path may be a temporary copy.
+            string path = Encoding.ASCII.GetString(icon);
+            WriteBytes(w, File.Exists(path) ? File.ReadAllBytes(path) : null);
         }
 
         protected override void Read(BinaryReader r)
@@ -251,6 +254,12 @@ namespace JasmineWrapper.ImageGen
             icon = ReadBytes(r);
             width = r.ReadDouble();
             height = r.ReadDouble();
+            // The picture goes back to the path the element reads it from.
+            byte[] picture = ReadBytes(r);
+            if (picture == null) return;
+            string path = Encoding.ASCII.GetString(icon);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllBytes(path, picture);
         }
     }
 

@@ -2,6 +2,7 @@
 // project. It does no real rendering: every render gives a blank white 8-bit image whose size follows
 // its input. Only the members that 001_CoreNet calls are here.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -158,14 +159,15 @@ namespace JasmineWrapper
             byte[] xml;
             igFile.GetXml(out xml);
             XElement root = xml == null ? null : XElement.Parse(Encoding.ASCII.GetString(xml));
-            Func<string, double, double> size = (name, fallback) =>
+            Func<string, IFormatProvider, double, double> size = (name, culture, fallback) =>
             {
                 double inches;
                 XAttribute attribute = root == null ? null : root.Elements("parameter").Attributes(name).FirstOrDefault();
-                return attribute != null && double.TryParse(attribute.Value, out inches) ? inches : fallback;
+                return attribute != null && double.TryParse(attribute.Value, NumberStyles.Float | NumberStyles.AllowThousands, culture, out inches) ? inches : fallback;
             };
-            double width = size("Width", igFile.WidthInches > 0 || background.data == null ? igFile.WidthInches : background.width / background.dpi_x);
-            double height = size("Height", background.data == null ? 0 : background.height / background.dpi_y);
+            // ImageFile.CreateXmlString writes the width invariantly and the height in the current culture.
+            double width = size("Width", CultureInfo.InvariantCulture, igFile.WidthInches > 0 || background.data == null ? igFile.WidthInches : background.width / background.dpi_x);
+            double height = size("Height", CultureInfo.CurrentCulture, background.data == null ? 0 : background.height / background.dpi_y);
             if (width <= 0 || height <= 0) return default(Image);
             return Image.Blank(width, height, xDpi, yDpi);
         }

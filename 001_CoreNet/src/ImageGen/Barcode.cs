@@ -35,8 +35,6 @@ namespace CoreNet.ImageGen
             get { return _oneD ? Supported1DBarcodes : Supported2DBarcodes; }
         }
 
-        public double scale { get; set; }
-
         public string type
         {
             get { return _type; }
@@ -90,6 +88,8 @@ namespace CoreNet.ImageGen
             type = oneD ? "Code 128" : "QR Code";
             barcode_Value = "12345678";
             pt_Size = 12;
+            // The value renders through the text wrapper, in the default font of a Text element.
+            ((TextWrapper)obj).font = Encoding.ASCII.GetBytes(Text.Fonts["arial"]);
             Primary = "";
 
             Edit = new CoreNet.ImageGen.Screen.BarcodeControl();
