@@ -265,17 +265,21 @@ namespace App
         }
 
         /// <summary>
-        /// Flashing progress: reads the DFU wrapper's progress; at 100 the upgrade is complete.
+        /// Flashing progress: reads the DFU wrapper's progress; at 100 the upgrade is complete. A
+        /// flash that the wrapper refused to start ends at once, with its progress cleared.
         /// </summary>
         public void SetTimer()
         {
+            // A refusal from an earlier flash does not end this one before its Upgrade answers.
+            UpgradePage.UpgradeSucceessfullyStarted = true;
             aTimer = new System.Timers.Timer(500);
             aTimer.Elapsed += (sender, e) =>
             {
-                UpgradePage.ProgressPercentage = UpgradeWrapper.Progress;
+                bool started = UpgradePage.UpgradeSucceessfullyStarted;
+                UpgradePage.ProgressPercentage = started ? UpgradeWrapper.Progress : 0;
                 UpgradePage.ProgressPercentageString = UpgradePage.NewProperty;
-                if (UpgradeWrapper.Progress < 100) return;
-                UpgradePage.UpgradeComplete = true;
+                if (started && UpgradeWrapper.Progress < 100) return;
+                UpgradePage.UpgradeComplete = started;
                 UpgradePage.UpgradeInProgress = false;
                 ((System.Timers.Timer)sender).Stop();
                 aTimer = null;
@@ -285,9 +289,10 @@ namespace App
 
         /// <summary>
         /// Application update: moves the progress on each second, between the steps the upgrade
-        /// windows set themselves; at 100 the update is over.
+        /// windows set themselves; at 100 the update is over, and done, when given, ends it on the
+        /// window's thread.
         /// </summary>
-        public void SetTimer2()
+        public void SetTimer2(Action done = null)
         {
             bTimer = new System.Timers.Timer(1000);
             bTimer.Elapsed += (sender, e) =>
@@ -297,6 +302,7 @@ namespace App
                 UpgradePage.UpgradeAppInProgress = false;
                 ((System.Timers.Timer)sender).Stop();
                 bTimer = null;
+                if (done != null) Dispatcher.Invoke(done);
             };
             bTimer.Start();
         }

@@ -28,8 +28,8 @@ namespace App
         public unsafe bool Upgrade(sbyte* path)
         {
             string file = new string(path);
-            if (!File.Exists(file)) return false;
             _progress = 0;
+            if (!File.Exists(file)) return false;
             Task.Run(() =>
             {
                 using (FileStream stream = File.OpenRead(file))

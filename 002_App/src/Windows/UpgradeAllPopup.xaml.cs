@@ -759,8 +759,8 @@ namespace App.Windows
             this._parent.UpgradePage.ProgressPercentageApp = 0;
             
             // The second timer is skipped for tar packages because that path completes inside this
-            // method.
-            if (this._parent.bTimer == null && !this._parent.TarDetected) this._parent.SetTimer2();
+            // method. Without a tar, this path has no DFU step, and UpgradeDFU ends it at 100.
+            if (this._parent.bTimer == null && !this._parent.TarDetected) this._parent.SetTimer2(UpgradeDFU);
 
             if (this._parent.Port != null)
             {
