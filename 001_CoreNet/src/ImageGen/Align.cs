@@ -192,9 +192,8 @@ namespace CoreNet.ImageGen
                 clone.colormap[i].mask = 0xFF;
             }
             clone._enableRender = true;
-            // This call redraws the source, and the copy is returned without a final redraw of its
-            // own.
-            Render();
+            // The copy is drawn once, with the settings copied above.
+            clone.Render();
             return clone;
         }
     }

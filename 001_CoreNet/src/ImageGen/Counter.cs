@@ -168,18 +168,14 @@ namespace CoreNet.ImageGen
                     writer.WriteAttributeString("pt_Size", pt_Size.ToString());
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");
-                    if (font_Type.ToString().Contains("/adi/fonts/") || font_Type.ToString().Contains("\\adi\\fonts\\"))      // The font is residing in /adi/fonts or \\adi\\fonts in case of network drive, use relative path
+                    int adi = Math.Max(font_Type.IndexOf("/adi/fonts/", StringComparison.OrdinalIgnoreCase), font_Type.IndexOf("\\adi\\fonts\\", StringComparison.OrdinalIgnoreCase));
+                    if (adi >= 0)      // The font is residing in /adi/fonts or \\adi\\fonts in case of network drive, use relative path
                     {
-                        // The prefix test is case-sensitive: only lowercase "adi/fonts" matches,
-                        // so "\\adi\\Fonts\\" as named in the property comment is written
-                        // unchanged. Remove(0, 4) drops the first four characters and assumes the
-                        // path starts with the four-character root, e.g. "/adi/fonts/Basic
-                        // Latin.font" becomes "./fonts/Basic Latin.font"; a path where the folder
-                        // appears later would lose the wrong characters. The assignment also
-                        // rewrites the live font_Type, which triggers a notification and a Render
-                        // as a side effect of exporting.
-                        font_Type = "." + font_Type.ToString().Remove(0, 4);
-                        writer.WriteAttributeString("font_Type", font_Type);
+                        // The test ignores case, so "\\adi\\Fonts\\" as named in the property comment
+                        // matches too. Everything up to the adi folder is replaced by a dot, e.g.
+                        // "/adi/fonts/Basic Latin.font" becomes "./fonts/Basic Latin.font", and the
+                        // live font_Type is left as it is.
+                        writer.WriteAttributeString("font_Type", "." + font_Type.Substring(adi + 4));
                     }
                     else
                     {
@@ -367,9 +363,8 @@ namespace CoreNet.ImageGen
             }
 
             NewObject._enableRender = true;
-            // This call renders this instance and not NewObject, so the copy's image is whatever
-            // was copied into the image field.
-            Render();               // Only lets the generation of image once, in stead of for each property that is set.
+            // The copy is drawn once, with the properties copied above.
+            NewObject.Render();               // Only lets the generation of image once, in stead of for each property that is set.
             // Otherwise the application become very sluggish.
 
             return NewObject;

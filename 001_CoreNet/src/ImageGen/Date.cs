@@ -252,14 +252,13 @@ namespace CoreNet.ImageGen
                     writer.WriteEndElement();
 
                     writer.WriteStartElement("parameter");
-                    if (font_Type.ToString().Contains("/adi/fonts/") || font_Type.ToString().Contains("\\adi\\fonts\\"))      // The font is residing in /adi/fonts, use relative path
+                    int adi = Math.Max(font_Type.IndexOf("/adi/fonts/", StringComparison.OrdinalIgnoreCase), font_Type.IndexOf("\\adi\\fonts\\", StringComparison.OrdinalIgnoreCase));
+                    if (adi >= 0)      // The font is residing in /adi/fonts, use relative path
                     {
-                        // The test is case-sensitive, so only lowercase "adi/fonts" paths are
-                        // shortened. Remove(0, 4) assumes the path starts with the four-character
-                        // root. Assigning font_Type here changes the stored font and re-renders
-                        // the element while it is being exported.
-                        font_Type = "." + font_Type.ToString().Remove(0, 4);
-                        writer.WriteAttributeString("font_Type", font_Type);
+                        // The test ignores case, so "\\adi\\Fonts\\" is shortened too. Everything up
+                        // to the adi folder is replaced by a dot, and the stored font is left as it
+                        // is.
+                        writer.WriteAttributeString("font_Type", "." + font_Type.Substring(adi + 4));
                     }
                     else
                     {

@@ -298,13 +298,13 @@ namespace CoreNet.ImageGen
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("parameter");
-                // The first 4 characters are dropped and "." is prefixed, so "/adi/images/a.bmp"
-                // becomes "./images/a.bmp". Because this assigns image_Path, it also changes the
-                // object and re-renders.
-                if (image_Path.ToString().Contains("/adi/images/") || image_Path.ToString().Contains("\\adi\\images\\"))
+                // Everything up to the adi folder is replaced by ".", so "/adi/images/a.bmp" and
+                // "E:\adi\images\a.bmp" are written as "./images/a.bmp" and ".\images\a.bmp". The
+                // object's own path is left as it is.
+                int adi = Math.Max(image_Path.IndexOf("/adi/images/"), image_Path.IndexOf("\\adi\\images\\"));
+                if (adi >= 0)
                 {
-                    image_Path =  "."+image_Path.ToString().Remove(0, 4);
-                    writer.WriteAttributeString("image_Path", image_Path);
+                    writer.WriteAttributeString("image_Path", "." + image_Path.Substring(adi + 4));
                 }
                 else
                     writer.WriteAttributeString("image_Path", image_Path.ToString());
@@ -408,12 +408,12 @@ namespace CoreNet.ImageGen
                 String new_Name_File = tmpImage.UriSource.LocalPath;
                 // This Statement checks for the existence of the File in the Local Folder
                 // if Yes -> we create a copy of the couneterpart file with different name
-                if (File.Exists(".\\images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + ".bmp"))
+                if (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + ".bmp"))
                 {
                     // The first free suffix is used. For example, if "a.bmp" and "a_0.bmp" exist,
                     // the copy is written as "a_1.bmp".
                     int counter = 0;
-                    while (File.Exists(".\\images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + "_" + counter + ".bmp"))
+                    while (File.Exists(AppDomain.CurrentDomain.BaseDirectory + "images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + "_" + counter + ".bmp"))
                     {
                         counter++;
                     }
@@ -440,7 +440,7 @@ namespace CoreNet.ImageGen
                 // if No -> we just save it with the same name
                 else
                 {
-                    SaveBitmapImage(tmpImage, ".\\images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + ".bmp");
+                    SaveBitmapImage(tmpImage, AppDomain.CurrentDomain.BaseDirectory + "images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + ".bmp");
                     new_Name_File = AppDomain.CurrentDomain.BaseDirectory + "images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + ".bmp";
                     tmpImage = null;
                     tmpImage = new BitmapImage();
@@ -517,6 +517,7 @@ namespace CoreNet.ImageGen
             returnValue.x_Position = this.x_Position;
             returnValue.y_Position = this.y_Position;
             returnValue.image_Path = this.image_Path;
+            returnValue.type = this.type;
             returnValue.image_Width = (image_Width);
             returnValue.image_Height = (image_Height);
             int count = 0;

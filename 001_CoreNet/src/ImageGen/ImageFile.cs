@@ -459,9 +459,8 @@ namespace CoreNet.ImageGen
 
             // Any format System.Drawing can read is converted to BMP. The bitmap is disposed
             // before the wrapper reads the copy, which releases the source file.
-            DrawingBitmap image = new DrawingBitmap(path);
-            image.Save("tmp.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
-            image.Dispose();
+            using (DrawingBitmap image = new DrawingBitmap(path))
+                image.Save("tmp.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
             // The temporary file sits in the current working directory, not the application
             // folder.
             RESULT result = _igFile.SetBackground(Encoding.ASCII.GetBytes("tmp.bmp"), x_dpi, y_dpi);

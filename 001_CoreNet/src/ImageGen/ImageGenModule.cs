@@ -240,7 +240,8 @@ namespace CoreNet.ImageGen
         //Add xml to resources
         public RESULT AddXml(string xml)
         {
-            return imager.AddXml(Encoding.ASCII.GetBytes(xml));
+            // UTF-8, the encoding GetXml reads back, so non-ASCII text survives.
+            return imager.AddXml(Encoding.UTF8.GetBytes(xml));
         }
 
         //Creates the file
@@ -276,8 +277,8 @@ namespace CoreNet.ImageGen
             unsafe
             {
                 // fixed pins the ASCII bytes so the native call gets a pointer that stays valid
-                // until the call returns.
-                fixed (byte* filePath2 = Encoding.ASCII.GetBytes(filePath))
+                // until the call returns. The closing NUL ends the C string.
+                fixed (byte* filePath2 = Encoding.ASCII.GetBytes(filePath + "\0"))
                 {
 
                   return imager.LoadAndConfigureResources(ImageGenWrapper.IMAGE_GEN_RESOURCE.IMAGE_GEN_INFO_FROM_INI_FILE, (sbyte*)filePath2);
@@ -401,12 +402,13 @@ namespace CoreNet.ImageGen
                     error = 0;
                     imagePath = ((Image)value).image_Path;
 
-                    // This drops the first four characters and prefixes "."; for example,
+                    // Everything up to the adi folder is replaced by "."; for example,
                     // "/adi/images/logo.bmp" becomes "./images/logo.bmp". The result is then
                     // resolved against the application base directory.
-                    if (imagePath.Contains("/adi/images/") || imagePath.Contains("\\adi\\images\\"))
+                    int adi = Math.Max(imagePath.IndexOf("/adi/images/"), imagePath.IndexOf("\\adi\\images\\"));
+                    if (adi >= 0)
                     {
-                        imagePath = "." + (imagePath.ToString()).Remove(0, 4);
+                        imagePath = "." + imagePath.Substring(adi + 4);
                     }
 
                     var load = new System.Windows.Media.Imaging.BitmapImage();

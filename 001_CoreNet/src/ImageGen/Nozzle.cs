@@ -81,11 +81,9 @@ namespace CoreNet.ImageGen
         {
             get { return _filCols; }
             set {
-                    // The notification name differs from the property name, so bindings to
-                    // FillCols are not told of this change.
                     if (_filCols == value) return;
                     _filCols = value;
-                    NotifyPropertyChanged("FilCols");
+                    NotifyPropertyChanged("FillCols");
                     if (Fill.GetLength(1) != value)
                     {
                         // Fill is resized to the new column count while its row count stays the
@@ -111,9 +109,8 @@ namespace CoreNet.ImageGen
         {
             get
             {
-                // This returns 1 whenever Fill is set, whatever its real row count is.
                 if (Fill == null) return 0;
-                return 1;
+                return Fill.GetLength(0);
             }
         }
         public Nozzle() : base(null)
@@ -161,7 +158,9 @@ namespace CoreNet.ImageGen
             clone.Rows = Rows;
             clone.Count = Count;
             clone.Width = Width;
-            // The Fill array is cloned so that the copy and the source never share pattern cells.
+            // The Fill array is cloned so that the copy and the source never share pattern cells. The
+            // column count goes with it, set directly so that the copied cells are not resized.
+            clone._filCols = _filCols;
             clone.Fill = (bool[,])Fill.Clone();
             int count = 0;
             // The copy's colour list is padded so that every index in the source's colormap
@@ -192,8 +191,8 @@ namespace CoreNet.ImageGen
                 clone.colormap[i].mask = 0xFF;
             }
             clone._enableRender = true;
-            // This call redraws the source, not the copy.
-            Render();
+            // The copy is drawn once, with the settings copied above.
+            clone.Render();
             return clone;
         }
     }

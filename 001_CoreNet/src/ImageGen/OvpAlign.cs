@@ -336,8 +336,8 @@ namespace CoreNet.ImageGen
             }
 
             clone._enableRender = true;
-            // This renders the source object, not the clone.
-            Render();
+            // The copy is drawn once, with the settings copied above.
+            clone.Render();
             return clone;
         }
 

@@ -337,6 +337,20 @@ namespace CoreNet.ImageGen
             double.TryParse(Width, out pWidth);
             double.TryParse(Height, out pHeight);
 
+            // A size that the Width or Height setter refused keeps its error, and nothing is drawn
+            // from the wrapper's last good size.
+            if (pWidth <= 0d)
+            {
+                error = pWidth < 0d ? WidthNegativeError : WidthZeroError;
+                return;
+            }
+
+            if (pHeight <= 0d)
+            {
+                error = pHeight < 0d ? HeightNegativeError : HeightZeroError;
+                return;
+            }
+
             // The object must fit on the page, measured in inches from its position. Otherwise the
             // error is set and the base render is skipped.
             if (obj.x + pWidth > Ig.WidthInches)
@@ -371,6 +385,7 @@ namespace CoreNet.ImageGen
             clone.obj.colormap = this.obj.colormap;
             clone.obj.res = this.obj.res;
             clone.color = color;
+            clone.Type = Type;
             clone.x_Position = x_Position;
             clone.y_Position = y_Position;
             // The grid is first shrunk to 1x1, so the Cols and Rows setters below grow it from a
@@ -438,8 +453,8 @@ namespace CoreNet.ImageGen
 
             clone._enableRender = true;
 
-            // This renders the source object, not the clone.
-            Render();
+            // The copy is drawn once, with the settings copied above.
+            clone.Render();
             return clone;
         }
 

@@ -111,14 +111,13 @@ namespace CoreNet.ImageGen
                     writer.WriteAttributeString("pt_Size", pt_Size.ToString());
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");
-                    // A path under an adi/fonts folder, with either slash style, is written
-                    // relative: its first four characters are replaced by a dot.
-                    if(font_Type.ToString().Contains("/adi/fonts/") || font_Type.ToString().Contains("\\adi\\fonts\\"))
+                    // A path under an adi/fonts folder, in any case and with either slash style, is
+                    // written relative: everything up to the adi folder is replaced by a dot. The
+                    // object's own font path is left as it is.
+                    int adi = Math.Max(font_Type.IndexOf("/adi/fonts/", StringComparison.OrdinalIgnoreCase), font_Type.IndexOf("\\adi\\fonts\\", StringComparison.OrdinalIgnoreCase));
+                    if (adi >= 0)
                     {
-                        // This writes back through the setter, so the object's own font path is
-                        // changed and it re-renders.
-                        font_Type = "." + font_Type.ToString().Remove(0, 4);
-                        writer.WriteAttributeString("font_Type", font_Type);
+                        writer.WriteAttributeString("font_Type", "." + font_Type.Substring(adi + 4));
                     }
                     else
                     {

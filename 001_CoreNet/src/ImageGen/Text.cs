@@ -151,10 +151,10 @@ namespace CoreNet.ImageGen
 
         public override XElement CreateXmlNode(ImageFile ig=null)
         {
-            // The lookup key is the current font value. A matching entry is added to ig, so ig
+            // The lookup key is the font's display name. A matching entry is added to ig, so ig
             // must not be null in that case.
-            if (Fonts.ContainsKey(font_Type))
-                ig.LoadResource(IMAGE_FILE_RESOURCE.FONT, 0, font_Type, Fonts[font_Type]);
+            if (Fonts.ContainsKey(font_disp))
+                ig.LoadResource(IMAGE_FILE_RESOURCE.FONT, 0, font_disp, Fonts[font_disp]);
             
             return base.CreateXmlNode(ig);
         }
@@ -248,6 +248,7 @@ namespace CoreNet.ImageGen
             clone.obj.res = this.obj.res;
             clone.color = color;
             clone.message = message;
+            clone.font_disp = font_disp;
             clone.font_Type = font_Type;
             clone.pt_Size_x = pt_Size_x;
             clone.pt_Size_y = pt_Size_y;
@@ -283,8 +284,8 @@ namespace CoreNet.ImageGen
             }
 
             clone._enableRender = true;
-            // This renders the source object, not the clone.
-            Render();
+            // The copy is drawn once, with the settings copied above.
+            clone.Render();
             return clone;
         }
     }

@@ -580,11 +580,11 @@ namespace CoreNet.ImageGen
             if (obj == null)
                 return RESULT.CG_GENERIC_ERROR;
             RESULT result;
-            _enableRender = false;
             if (Ig != null)
                 result = obj.FillIgObj(Ig.IgFile, data);
             else
                 return RESULT.CG_GENERIC_ERROR;
+            _enableRender = false;
             // The ink list is rebuilt from the loaded colormap and color; each Add repacks color
             // from the list, which gives back the loaded value.
             var loadedMap = colormap;

@@ -95,9 +95,9 @@ namespace CoreNet.ImageGen.Screen
                     }
                 }
 
-                // At the end of the text, the caret index still counts the removed points, so the
-                // insert position is moved back by index.
-                if (textBox.CaretIndex == text.Length)
+                // After a removed point, the caret index still counts it, so the insert position is
+                // moved back by index.
+                if (textBox.CaretIndex > text.IndexOf('.'))
                 {
                     stringbuilder.Insert(textBox.CaretIndex - index, '.');
                 }
@@ -135,8 +135,8 @@ namespace CoreNet.ImageGen.Screen
             }
 
             // Delete at the start replaces the first character with "00", so "5.2" becomes "00.2";
-            // the default delete is suppressed.
-            if ((e.Key == Key.Delete) && (textBox.CaretIndex == 0))
+            // the default delete is suppressed. An empty box has nothing to replace.
+            if ((e.Key == Key.Delete) && (textBox.CaretIndex == 0) && (text.Length > 0))
             {
                 stringbuilder.Remove(0, 1);
                 stringbuilder.Insert(0, '0');
@@ -192,7 +192,8 @@ namespace CoreNet.ImageGen.Screen
                     }
                 }
 
-                if (textBox.CaretIndex == text.Length)
+                // After a removed point, the caret index still counts it.
+                if (textBox.CaretIndex > text.IndexOf('.'))
                 {
                     stringBuilder.Insert(textBox.CaretIndex - index, '.');
                 }
@@ -260,8 +261,8 @@ namespace CoreNet.ImageGen.Screen
 
             if (e.Key == Key.Delete)
             {
-                // Delete at caret 0 replaces the first character with '0'.
-                if (textBox.CaretIndex == 0)
+                // Delete at caret 0 replaces the first character with '0', when there is one.
+                if (textBox.CaretIndex == 0 && text.Length > 0)
                 {
                     stringBuilder.Remove(0, 1);
                     stringBuilder.Insert(0, '0');
@@ -362,10 +363,10 @@ namespace CoreNet.ImageGen.Screen
             }
 
             // remove leading zeros if '.' is not there
-            while (stringBuilder[0] == '0' && stringBuilder[1] != '.')
+            while (stringBuilder.Length > 1 && stringBuilder[0] == '0' && stringBuilder[1] != '.')
             {
-                // The steps above leave at least two characters, so index 1 exists on entry. Zeros
-                // not followed by the point are stripped, so "007.5" becomes "7.5".
+                // Zeros not followed by the point are stripped, so "007.5" becomes "7.5", and a
+                // text of zeros only keeps its last zero.
                 stringBuilder.Remove(0, 1);
                 textBox.Text = stringBuilder.ToString();
             }
@@ -411,7 +412,7 @@ namespace CoreNet.ImageGen.Screen
             }
 
             // remove leading zeros created after '.' is moved
-            while (stringBuilder[0] == '0' && stringBuilder[1] != '.' && (e.Key != Key.Left && e.Key != Key.Right && e.Key != Key.Back && e.Key != Key.Delete))
+            while (stringBuilder.Length > 1 && stringBuilder[0] == '0' && stringBuilder[1] != '.' && (e.Key != Key.Left && e.Key != Key.Right && e.Key != Key.Back && e.Key != Key.Delete))
             {
                 // Clears zeros left at the front after the move, so "0123.4" becomes "01.234" and
                 // then "1.234".

@@ -91,9 +91,9 @@ namespace CoreNet.ImageGen.Screen
                     }
                 }
 
-                if (textBox.CaretIndex == text.Length)
+                if (textBox.CaretIndex > text.IndexOf('.'))
                 {
-                    // The removed points shift the end position back by index.
+                    // A removed point before the caret shifts the position back by index.
                     stringbuilder.Insert(textBox.CaretIndex - index, '.');
                 }
                 else
@@ -126,8 +126,9 @@ namespace CoreNet.ImageGen.Screen
                 }
             }
 
-            // Replaces the first character with "00", so "5.2" becomes "00.2".
-            if ((e.Key == Key.Delete) && (textBox.CaretIndex == 0))
+            // Replaces the first character with "00", so "5.2" becomes "00.2". An empty box has
+            // nothing to replace.
+            if ((e.Key == Key.Delete) && (textBox.CaretIndex == 0) && (text.Length > 0))
             {
                 stringbuilder.Remove(0, 1);
                 stringbuilder.Insert(0, '0');
