@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Threading;
+using System.Threading.Tasks;
 using App;
 using Xunit;
 
@@ -77,6 +78,37 @@ namespace Tests
                 Assert.False(driver.Serial.IsOpen);
                 Assert.False(driver.WriteDataAsync("import machine"));
             }
+        }
+
+        [Fact]
+        public void ReplyEndingInThePromptIsRead()
+        {
+            using (PtyPair pty = new PtyPair())
+            {
+                SerialDriver driver = new SerialDriver(pty.Host);
+                driver.Serial.Open();
+                pty.Unit.Write("import os\r\n>>> ");
+
+                Task<string> reply = Task.Run(() => driver.ReadDataAsync());
+                bool read = reply.Wait(5000);
+                driver.Serial.Close();
+                Assert.True(read);
+                Assert.Equal("import os\r\n>>> ", reply.Result);
+            }
+        }
+
+        [Fact]
+        public void CommandToAnUnpluggedUnitIsDropped()
+        {
+            PtyPair pty = new PtyPair();
+            SerialDriver driver = new SerialDriver(pty.Host);
+            driver.Serial.Open();
+            driver.Open();
+            pty.Dispose();
+
+            Assert.False(driver.WriteDataSync("import os", true));
+            driver.Close();
+            Assert.False(driver.isOpen());
         }
     }
 }

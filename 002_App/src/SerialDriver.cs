@@ -69,15 +69,15 @@ namespace App
         }
 
         /// <summary>
-        /// Polls ReadExisting, appending, until the trimmed text starts with "&gt;&gt;". Any
-        /// exception returns an empty string.
+        /// Polls ReadExisting, appending, until the trimmed text ends with the "&gt;&gt;" prompt
+        /// that follows the unit's reply. Any exception returns an empty string.
         /// </summary>
         public string ReadDataAsync()
         {
             try
             {             
                 String m = Read();
-                while (!m.Trim().StartsWith(">>"))
+                while (!m.Trim().EndsWith(">>"))
                 {
                     m += Read();
                 }
@@ -94,8 +94,8 @@ namespace App
             try
             {
                 string m = ReadDataAsync();
-                // A ">>>" prompt ends the wait in WriteDataSync.
-                if (m.Trim().StartsWith(">>>"))
+                // A ">>>" prompt at the end of the reply ends the wait in WriteDataSync.
+                if (m.Trim().EndsWith(">>>"))
                 {
                     _waitResponse = false;
                 }
@@ -116,7 +116,9 @@ namespace App
 				while(_qCommand.Count > 0)
 				    Thread.Sleep(100);
 
-				_qCommand.Enqueue(command);
+				// The worker dequeues under the same lock.
+				lock (_lock)
+					_qCommand.Enqueue(command);
 
 				while (_waitResponse)
 					Thread.Sleep(100);
@@ -194,15 +196,22 @@ namespace App
         {
         }
 
+        /// <summary>
+        /// Takes the worker's lock, so a command being written finishes first and the worker then
+        /// finds the queue gone and stops.
+        /// </summary>
         public void Dispose()
         {
-            if (_serialPort != null)
+            lock (_lock)
             {
-                if (_serialPort.IsOpen)
-                    _serialPort.Close();
+                if (_serialPort != null)
+                {
+                    if (_serialPort.IsOpen)
+                        _serialPort.Close();
+                }
+                _serialPort = null;
+                _qCommand = null;
             }
-            _serialPort = null;
-            _qCommand = null;
         }
 
         /// <summary>
@@ -283,12 +292,20 @@ namespace App
         }
 
         /// <summary>
-        /// Commands sent while the port is closed are dropped.
+        /// Commands sent while the port is closed, or that the port fails to take because the unit
+        /// was unplugged, are dropped.
         /// </summary>
         private void Write(string message)
         {
-            if(_serialPort.IsOpen)
-                _serialPort.WriteLine(message);
+            try
+            {
+                if(_serialPort.IsOpen)
+                    _serialPort.WriteLine(message);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("EXCEPTION : " + e.Message.ToString());
+            }
         }
 
         public void SetPortName(string portName)
