@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using SPIF;
 using Xunit;
 
@@ -6,14 +8,14 @@ namespace Tests
 {
     public class LANLETIXFileTests
     {
-        private static string WritePackage(byte[] skipData)
+        private static string WritePackage(byte[] skipData, int payloadLength = 17)
         {
             string path = Path.GetTempFileName();
             LANLETIXFile file = new LANLETIXFile(path, LANLETIXFile.FileType.CodeFirmware);
             file.ContentsVersion = 7;
             file.Flags = 0x11;
             file.SkipData = skipData;
-            file.Payload = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17 };
+            file.Payload = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17 }.Take(payloadLength).ToArray();
             Assert.True(file.Write());
             return path;
         }
@@ -47,6 +49,17 @@ namespace Tests
             bytes[0] = (byte)'X';
             File.WriteAllBytes(unknown, bytes);
             Assert.False(new LANLETIXFile(unknown).Read());
+        }
+
+        [Fact]
+        public void RefusedPackageIsNotLeftOpen()
+        {
+            string path = WritePackage(null, 10);
+            LANLETIXFile read = new LANLETIXFile(path);
+
+            Assert.False(read.Read());
+            new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            GC.KeepAlive(read);
         }
     }
 }

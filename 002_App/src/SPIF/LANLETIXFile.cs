@@ -284,8 +284,8 @@ namespace SPIF
         }
 
         /// <summary>
-        /// Any failure, including an exception, returns false. Fields read before the failure keep
-        /// their new values.
+        /// Any failure, including an exception, returns false and closes the file. Fields read before
+        /// the failure keep their new values.
         /// </summary>
         public bool Read()
         {
@@ -361,7 +361,9 @@ namespace SPIF
                 Array.Copy(_payload, 5, _backgroundImg_Width, 0, 4);
                 Array.Copy(_payload, 13, _backgroundImg_Height, 0, 2);
 
-                File.WriteAllBytes("Payload2", _payload);
+                // The payload copy goes to the temp folder, which is writable wherever the program
+                // runs from.
+                File.WriteAllBytes(Path.Combine(Path.GetTempPath(), "Payload2"), _payload);
 
                 r.Close();
                 _str.Close();
@@ -371,6 +373,9 @@ namespace SPIF
             }
             catch
             {
+                // _str is null while no file has been opened through this object.
+                if (_str != null)
+                    _str.Close();
                 return false;
             }
         }
