@@ -265,12 +265,6 @@ namespace App
             try
             {
                 XDocument doc = XDocument.Load(loadPath);
-                // The document is fully loaded before the delete, so loadPath and savePath may
-                // name the same file. From here the content exists only in doc, and a failure
-                // below leaves nothing at loadPath.
-                File.Delete(loadPath);
-                // FileMode.Create overwrites any existing file at savePath.
-                FileStream file1 = new FileStream(savePath, FileMode.Create);
 
                 foreach (XElement el1 in doc.Root.Elements())
                 {
@@ -332,6 +326,10 @@ namespace App
 
                     }
                 }
+                // The file is opened only once every value is in doc, so a failure above leaves
+                // both files as they were. FileMode.Create overwrites any existing file at
+                // savePath.
+                FileStream file1 = new FileStream(savePath, FileMode.Create);
                 // A null encoding makes the writer use UTF-8 and leave out the encoding
                 // declaration.
                 using (XmlTextWriter writer = new XmlTextWriter(file1, null))
@@ -342,6 +340,9 @@ namespace App
                     writer.Close();
                 }
                 file1.Close();
+                // The loaded file is removed only once the settings are saved elsewhere.
+                if (Path.GetFullPath(loadPath) != Path.GetFullPath(savePath))
+                    File.Delete(loadPath);
             }
             catch (Exception ex)
             {

@@ -507,9 +507,10 @@ namespace App.Windows
 
                     _parent.recieved_data = "";
                     DateTime _time = DateTime.Now;
-                    // Day of week is .NET's order, Sunday = 0 to Saturday = 6. The last field maps
-                    // milliseconds 0..999 to 255..6, e.g. 500 ms gives 255 - 125 = 130.
-                    string RTCCommand = "rtc.datetime((" + _time.Year.ToString() + "," + _time.Month.ToString() + "," + _time.Day.ToString() + "," + ((int)(_time.DayOfWeek)).ToString() + "," + _time.Hour.ToString() + "," + _time.Minute.ToString() + "," + _time.Second.ToString() + "," + (255 - _time.Millisecond / 4).ToString() + "))\r\n";
+                    // Day of week is the board's order, Monday = 1 to Sunday = 7, turned from .NET's
+                    // Sunday = 0 to Saturday = 6. The last field maps milliseconds 0..999 to
+                    // 255..6, e.g. 500 ms gives 255 - 125 = 130.
+                    string RTCCommand = "rtc.datetime((" + _time.Year.ToString() + "," + _time.Month.ToString() + "," + _time.Day.ToString() + "," + (((int)_time.DayOfWeek + 6) % 7 + 1).ToString() + "," + _time.Hour.ToString() + "," + _time.Minute.ToString() + "," + _time.Second.ToString() + "," + (255 - _time.Millisecond / 4).ToString() + "))\r\n";
                     _parent.ConsolePage.WriteDataSync(RTCCommand, true);
                     if (!_parent.WaitResponse(100))
                     {

@@ -64,16 +64,16 @@ namespace App.Windows
         {
             if ((sender as TextBox).CaretIndex == 0)
             {
-                // With a selection starting at the first character of two, the typed character is
-                // taken to replace the first one. So "50" with "5" selected and "9" typed is
-                // checked as "90".
+                // With a selection starting at the first character, the typed character is taken to
+                // replace the selected ones. So "50" with "5" selected and "9" typed is checked as
+                // "90", and "100" with "1" selected and "9" typed as "900".
                 if ((sender as TextBox).SelectionLength != 0 && (sender as TextBox).Text.Length == 2)//the last character
                 {
                     e.Handled = !IsValid(e.Text + (sender as TextBox).Text[1]);
                 }
                 else if ((sender as TextBox).SelectionLength != 0 && (sender as TextBox).Text.Length == 3)//the last character
                 {
-                    e.Handled = !IsValid(e.Text + (sender as TextBox).Text[2]);
+                    e.Handled = !IsValid(e.Text + (sender as TextBox).Text.Substring((sender as TextBox).SelectionLength));
                 }
                 else
                 {
@@ -172,12 +172,13 @@ namespace App.Windows
             _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Info, " LCD Settings: {0}", "Saving LCD Settings");
 
             // The wait window is already visible, so this early return has to close it before
-            // showing the message.
+            // showing the message, and to free the port again.
             if (IsValidDac(Frontlight_Num.Text) == false)
             {
                 _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Warning, " LCD Settings: {0}", "The value you are trying to save for Frontlight is not between 0-100! Please Enter a value between 0-100");
                 _parent.WaitWindow.Close();
                 MessageBox.Show("The value you are trying to save for Frontlight is not between 0-100!\n Please Enter a value between 0-100", "Error Message", MessageBoxButton.OK, MessageBoxImage.Error);
+                _parent.PortBusy = false;
                 return;
             }
             // Values reach the owner only after the range check. SaveTask reads them from there,

@@ -42,16 +42,16 @@ namespace App.Windows
         {
             if ((sender as TextBox).CaretIndex == 0)
             {
-                // With a selection starting at the first character of two, the typed character is
-                // taken to replace the first one. So "30" with "3" selected and "4" typed is
-                // checked as "40".
+                // With a selection starting at the first character, the typed character is taken to
+                // replace the selected ones. So "30" with "3" selected and "4" typed is checked as
+                // "40", and "500" with "5" selected and "9" typed as "900".
                 if((sender as TextBox).SelectionLength != 0 && (sender as TextBox).Text.Length == 2)//the last character
                 {
                     e.Handled = !IsValid(e.Text + (sender as TextBox).Text[1]);
                 }
                 else if ((sender as TextBox).SelectionLength != 0 && (sender as TextBox).Text.Length == 3)//the last character
                 {
-                    e.Handled = !IsValid(e.Text + (sender as TextBox).Text[2]);
+                    e.Handled = !IsValid(e.Text + (sender as TextBox).Text.Substring((sender as TextBox).SelectionLength));
                 }
                 else
                 {
@@ -168,13 +168,14 @@ namespace App.Windows
             _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Info, " Motor Settings: {0}", "Saving Motor Settings");
 
             // Both checks run before anything is copied to the owner. A failed check leaves
-            // DAC_Text and TIMEOUT_Text unchanged and closes the wait window that was already
-            // shown.
+            // DAC_Text and TIMEOUT_Text unchanged, closes the wait window that was already shown
+            // and frees the port again.
             if (IsValidDac(DAC_Num.Text) == false)
             {
                 _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Warning, " Motor Settings: {0}", "The value you are trying to save for DAC_LIMIT is not between 200-500! Please Enter a value between 200-500");
                 _parent.WaitWindow.Close();
                 MessageBox.Show("The value you are trying to save for DAC_LIMIT is not between 200-500!\n Please Enter a value between 200-500", "Error Message", MessageBoxButton.OK, MessageBoxImage.Error);
+                _parent.PortBusy = false;
                 return;
             }
             if (IsValid(TO_Num.Text) == false)
@@ -182,6 +183,7 @@ namespace App.Windows
                 _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Warning, " Motor Settings: {0}", "The value you are trying to save for TIMEOUT is not between 0-500! Please Enter a value between 0-500");
                 _parent.WaitWindow.Close();
                 MessageBox.Show("The value you are trying to save for TIMEOUT is not between 0-500!\n Please Enter a value between 0-500", "Error Message", MessageBoxButton.OK, MessageBoxImage.Error);
+                _parent.PortBusy = false;
                 return;
             }
             _parent.DAC_Text = DAC_Num.Text;

@@ -47,6 +47,8 @@ namespace App.Windows
             }
             else
             {
+                // The rejected character is kept out too, so the box holds only the reset "0".
+                e.Handled = true;
                 ((TextBox)sender).Text = "0";
                 ((TextBox)sender).CaretIndex = 1;
                 _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Warning, " {0}: {1}", "Scanner Settings", "Please Enter 0 or 1 Value is reset to 0");
@@ -94,6 +96,8 @@ namespace App.Windows
             }
             else
             {
+                // The rejected character is kept out too, so the box holds only the reset "0".
+                e.Handled = true;
                 ((TextBox)sender).Text = "0";
                 ((TextBox)sender).CaretIndex = 1;
                 _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Warning, " {0}: {1}", "Scanner Settings", "Please Enter a value between of 0 and 2 Value is reset to 0");

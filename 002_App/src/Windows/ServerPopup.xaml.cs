@@ -99,6 +99,14 @@ namespace App.Windows
                 MessageBox.Show("One of the fields contains characters other than digits, save will not go through. Correct the values before clicking save button.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+            // Pasted text skips the range checks too, so each address part must be 0-255 and each
+            // port a valid port number.
+            TextBox[] ports = { FilePortNum, PrimPortNum, AltPortNum, ListenPortNum };
+            if (fields.Any(f => ports.Contains(f) ? !IsValidPort(f.Text) : !IsValid(f.Text)))
+            {
+                MessageBox.Show("One of the fields is out of range, save will not go through. Address fields take 0-255 and port fields 0-65535.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
 
             // PortBusy stays set for the whole exchange and is cleared only after the outcome is
             // shown, whether it succeeded or not.
@@ -289,7 +297,9 @@ namespace App.Windows
                 }
                 else if (((TextBox)sender).SelectionLength != 0 && ((TextBox)sender).Text.Length == 3)
                 {
-                    e.Handled = !IsValid(e.Text + ((TextBox)sender).Text[2].ToString());
+                    // The typed character replaces the selected ones, so "255" with "2" selected
+                    // and "9" typed is checked as "955".
+                    e.Handled = !IsValid(e.Text + ((TextBox)sender).Text.Substring(((TextBox)sender).SelectionLength));
                 }
                 else
                 {
@@ -367,7 +377,7 @@ namespace App.Windows
         private void TextBox_PreviewTextInput_FileServerPort(object sender, TextCompositionEventArgs e)
         {
             // Always checks the typed character as appended to the end, whatever the caret
-            // position. The range is 0 to 99999, matching MaxLength 5.
+            // position. The range is that of a port number, 0 to 65535.
             e.Handled = !IsValidPort(((TextBox)sender).Text + e.Text);
             // Replaces the text only when the selection is exactly MaxLength long. With "12345"
             // fully selected, typing "7" gives "123457", which is rejected, and the box becomes
@@ -380,12 +390,12 @@ namespace App.Windows
         }
 
         /////////<summary>
-        ///Method <c>IsValidPort</c> checks whether server port value is valid by accepting a number of at most 5 digits as a string
+        ///Method <c>IsValidPort</c> checks whether server port value is valid by accepting a port number, 0 to 65535, as a string
         ///</summary>
         public static bool IsValidPort(string str)
         {
             int val;
-            return (int.TryParse(str, out val) && (val >= 0) & ((val <= 99999)));
+            return (int.TryParse(str, out val) && (val >= 0) & ((val <= 65535)));
         }
 
         /////////<summary>
