@@ -383,6 +383,8 @@ namespace App.Windows
             {
                 System.Windows.MessageBox.Show(ex.Message + "Something went wrong while the selected .zip file is being checked. Please restart the Application and try again.", "Exception Sample", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 this._parent.Logger.Log(Logger.LoggingLevel.Debug, "Upgrade: {0} {1}", "Problem occured while extracting the zip file into the unit partition.", "Exception: " + ex.Message);
+                // The next run copies the user's file again.
+                this._parent.UpgradePage.OpenPathZip = OpenPathZipOrginal;
                 ZipError = true;
             }
             // CheckZip reports a mismatch only through ZipError, so the flag is tested even when
@@ -397,7 +399,21 @@ namespace App.Windows
                 this.Close();
                 return;
             }
-            await Task.Run(() => HandleZip());
+            String currentDirectory = Directory.GetCurrentDirectory();
+            try
+            {
+                await Task.Run(() => HandleZip());
+            }
+            catch (Exception ex)
+            {
+                // A unit drive without the Upgrade folder, or a zip that cannot be opened again,
+                // ends here; the working folder and the user's file are put back.
+                System.Windows.MessageBox.Show(ex.Message + "Something went wrong while the selected .zip file is being handled. Please check that correct Mount Point is selected in Device Connection Window and try again.", "Exception Sample", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                this._parent.Logger.Log(Logger.LoggingLevel.Debug, "Upgrade: {0} {1}", "Problem occured while extracting the zip file into the unit partition.", "Exception: " + ex.Message);
+                Directory.SetCurrentDirectory(currentDirectory);
+                this._parent.UpgradePage.OpenPathZip = OpenPathZipOrginal;
+                ZipError = true;
+            }
 
             if (ZipError)
             {
@@ -538,6 +554,8 @@ namespace App.Windows
             // directory is saved just above and restored at the end of the method.
             System.IO.Directory.SetCurrentDirectory(this._parent.CurrentDrive + "/Upgrade");
             ZipError = false;
+            // A tar left over from a package that stopped before its reboot does not carry over.
+            this._parent.TarDetected = false;
             if (this._parent.Port != null)
             {
                 this._parent.ConsolePage.Serial = this._parent.Port;

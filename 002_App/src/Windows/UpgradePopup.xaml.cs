@@ -239,6 +239,10 @@ namespace App.Windows
                 catch (Exception exep)
                 {
                     System.Windows.MessageBox.Show("Please check that correct Mount Point is selected in Device Connection Window.\n " + "Extracting the zip file contents onto the unit could not be completed successfully.\n " + "All the files needed for the update may not have made it through, Please Repeat.\n " + "A handled exception just occurred: " + exep.Message, "Exception Sample", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    // The unit keeps its drive and is not flashed from an incomplete set of files.
+                    _parent.UpgradePage.UpgradeAppInProgress = false;
+                    _parent.UpgradePage.OpenPathZip = OpenPathZipOrginal;
+                    return;
                 }
 
                 //Get the firmware name
