@@ -151,7 +151,9 @@ namespace App.Views
                 else if (((TextBox)sender).SelectionLength != 0
                     && ((TextBox)sender).Text.Length == 3)
                 {
-                    e.Handled = !IsValid(e.Text + ((TextBox)sender).Text[2].ToString());
+                    // The typed character replaces the selected ones, so "255" with "2" selected
+                    // and "9" typed is checked as "955".
+                    e.Handled = !IsValid(e.Text + ((TextBox)sender).Text.Substring(((TextBox)sender).SelectionLength));
                 }
                 else
                 {
@@ -236,9 +238,10 @@ namespace App.Views
         public static bool IsValidPort(string str)
         {
             int val;
+            // A port number is 0 to 65535.
             return int.TryParse(str, out val)
                 && val >= 0
-                && val <= 99999;
+                && val <= 65535;
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
@@ -353,6 +356,14 @@ namespace App.Views
                 || PrimPortNum.Text == ""
                 || AltPortNum.Text == "")
 
+                {
+                    result = 0;
+                }
+                // Pasted text skips the keystroke checks, so the ranges are checked again here.
+                TextBox[] addresses = { FileServer1, FileServer2, FileServer3, FileServer4, PrimServer1, PrimServer2, PrimServer3, PrimServer4,
+                    AltServer1, AltServer2, AltServer3, AltServer4 };
+                TextBox[] ports = { ListenPortNum, FilePortNum, PrimPortNum, AltPortNum };
+                if (Array.Exists(addresses, f => !IsValid(f.Text)) || Array.Exists(ports, f => !IsValidPort(f.Text)))
                 {
                     result = 0;
                 }
@@ -850,7 +861,9 @@ namespace App.Views
                         IgFile.Width = (int)(IgFile.WidthInches * (_parent.DesignerView._x_dpi_int) * _parent.DesignerView.Scale);
                         IgFile.Height = (int)(IgFile.HeightInches * (_parent.DesignerView._y_dpi_int) * _parent.DesignerView.Scale);
                         Barcode myBarcode = new Barcode(false, IgFile, 0, false);
-                        myBarcode.barcode_Value = csvTable.Columns[1].ToString();
+                        // The first data row holds the name and then the payload. A file of one
+                        // record has them in the header that the reader takes from that record.
+                        myBarcode.barcode_Value = csvTable.Rows.Count > 0 ? csvTable.Rows[0][1].ToString() : csvTable.Columns[1].ToString();
                         IgFile.imgObjs.Add(0, myBarcode);
                         myBarcode.Render();
                         BitmapSource image = BitmapSource.Create((int)myBarcode.img.width, (int)myBarcode.img.height,
@@ -864,7 +877,7 @@ namespace App.Views
 
                         Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode");
 
-                        FileName.Text = csvTable.Columns[0].ToString();
+                        FileName.Text = csvTable.Rows.Count > 0 ? csvTable.Rows[0][0].ToString() : csvTable.Columns[0].ToString();
 
                         var fileName = AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode/" + FileName.Text + ".bmp";
                         var fileName2 = AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode/" + "Encrypted " + FileName.Text + ".txt";
@@ -898,7 +911,18 @@ namespace App.Views
 
                 }
             }
-            catch { }
+            catch
+            {
+                result = 0;
+            }
+            // A file that cannot be read, or a code that cannot be made, is reported too.
+            if (result == 0)
+            {
+                _parent.WaitWindow.RedText.Text = "Error Message";
+                _parent.WaitWindow.RedText.Foreground = new SolidColorBrush(Colors.Red);
+                _parent.WaitWindow.Description.Text = "Generating the QR Code from the CSV file was not possible!";
+                _parent.WaitWindow.OK.IsEnabled = true;
+            }
         }
     }
 

@@ -697,9 +697,9 @@ namespace App.Views
 
             try
             {
-                // Any extraction error is ignored, including files already present in Temp.
-                // label.xml is then read from whatever Temp holds.
-                ZipFile.ExtractToDirectory(OpenPath, "Temp");
+                // Files left in Temp by an earlier import are overwritten. Any other extraction
+                // error is ignored, and label.xml is then read from whatever Temp holds.
+                ZipFile.ExtractToDirectory(OpenPath, "Temp", true);
             }
             catch { }
 
@@ -1861,8 +1861,9 @@ namespace App.Views
             {
                 double doubleResult;
                 Double.TryParse(ScaleEdit.Text, out doubleResult);
-                // The edit box holds a percent: 150 becomes 1.5.
-                Scale = doubleResult / 100;
+                // The edit box holds a percent: 150 becomes 1.5. 0, or text that is not a number,
+                // gives the smallest zoom.
+                Scale = Math.Max(min, doubleResult / 100);
                 ScaleDisp.Visibility = Visibility.Visible;
                 ScaleEdit.Visibility = Visibility.Collapsed;
                 ScaleEditPercent.Visibility = Visibility.Collapsed;

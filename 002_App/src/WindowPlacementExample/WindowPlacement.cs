@@ -27,7 +27,7 @@ namespace WindowPlacementExample
             [In] ref WINDOWPLACEMENT lpwndpl);
 
         [DllImport("user32.dll")]
-        private static extern bool GetWindowPlacement(IntPtr hWnd, out WINDOWPLACEMENT lpwndpl);
+        private static extern bool GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
 
         public static void SetPlacement(this Window window, string placementXml)
         {
@@ -74,12 +74,18 @@ namespace WindowPlacementExample
         }
 
         /// <summary>
-        /// Returns the XML that SetPlacement accepts.
+        /// Returns the XML that SetPlacement accepts, or an empty string, which SetPlacement skips,
+        /// when the placement cannot be read.
         /// </summary>
         public static string Get_Placement(IntPtr windowHandle)
         {
             WINDOWPLACEMENT placement = new WINDOWPLACEMENT();
-            GetWindowPlacement(windowHandle, out placement);
+            // GetWindowPlacement needs length set to the struct size on the way in.
+            placement.length = Marshal.SizeOf(typeof(WINDOWPLACEMENT));
+            if (!GetWindowPlacement(windowHandle, ref placement))
+            {
+                return "";
+            }
 
             using (MemoryStream memoryStream = new MemoryStream())
             {
