@@ -81,7 +81,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ReplyEndingInThePromptIsRead()
+        public async Task ReplyEndingInThePromptIsRead()
         {
             using (PtyPair pty = new PtyPair())
             {
@@ -90,10 +90,10 @@ namespace Tests
                 pty.Unit.Write("import os\r\n>>> ");
 
                 Task<string> reply = Task.Run(() => driver.ReadDataAsync());
-                bool read = reply.Wait(5000);
+                bool read = await Task.WhenAny(reply, Task.Delay(5000)) == reply;
                 driver.Serial.Close();
                 Assert.True(read);
-                Assert.Equal("import os\r\n>>> ", reply.Result);
+                Assert.Equal("import os\r\n>>> ", await reply);
             }
         }
 
