@@ -31,7 +31,7 @@ namespace CoreNet.Common
         [DllImport("user32.dll")]
         static extern int GetDpiForWindow(IntPtr hWnd);
 
-        [DllImport("Shcore.dll")]
+        [DllImport(shcore)]
         private static extern IntPtr GetDpiForMonitor([In] IntPtr hmonitor, [In] int dpiType, out uint dpiX, out uint dpiY);
 
         [DllImport("kernel32", SetLastError = true)]
@@ -88,7 +88,7 @@ namespace CoreNet.Common
             GetSystemDpi(out dpiX, out dpiY);
             // Only the X screen DPI is used, for both axes. For example, a 300 dpi image on a 144
             // dpi screen is tagged 200 dpi.
-            double factor = 96.0 / dpiX;
+            double factor = (double)StandadDpi / dpiX;
 
             BitmapSource psource = BitmapSource.Create(
                    (int)myImage.width, (int)myImage.height, myImage.dpi_x * factor, myImage.dpi_y * factor,
@@ -184,7 +184,7 @@ namespace CoreNet.Common
             DpiY = StandadDpi;
 
             // Shcore library is available onlin for Win 8.1/ Win 10
-            Boolean isWin81orbetter = (LoadLibrary(shcore) != IntPtr.Zero) ? true : false;
+            Boolean isWin81orbetter = LoadLibrary(shcore) != IntPtr.Zero;
             if (isWin81orbetter)
             {
                 // MDT_RAW_DPI reports the monitor's physical pixel density, not the user's scaling
@@ -233,8 +233,8 @@ namespace CoreNet.Common
                 if (presentationSource != null)
                 {
                     Matrix m = presentationSource.CompositionTarget.TransformToDevice;
-                    wpfDpiFactorX = (double)m.M11;
-                    wpfDpiFactorY = (double)m.M22;
+                    wpfDpiFactorX = m.M11;
+                    wpfDpiFactorY = m.M22;
                 }
                 else
                 {
