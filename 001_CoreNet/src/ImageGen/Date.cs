@@ -131,8 +131,8 @@ namespace CoreNet.ImageGen
         /// Both tables are static and shared by every Date, and they start empty until the populate
         /// methods are called. Hashtable returns null for a key it does not hold.
         /// </summary>
-        public static Hashtable translatorFromDateLib = new Hashtable();
         public static Hashtable translatorToDateLib = new Hashtable();
+        public static Hashtable translatorFromDateLib = new Hashtable();
 
         /*******************************************************************************************
          * A string value representing the number of bytes which is to be used for the text
@@ -203,7 +203,7 @@ namespace CoreNet.ImageGen
             {
                 // The stored UInt32 is widened to Int64, so values always read back as 0 to
                 // 0xFFFFFFFF, even if a negative value was assigned.
-                return (Int64)obj.color;
+                return obj.color;
             }
             set
             {
@@ -222,7 +222,7 @@ namespace CoreNet.ImageGen
         /// </summary>
         public String getXMLString(Boolean WithLocation = false)
         {
-            StringBuilder Headprint_Data_string = new StringBuilder();
+            StringBuilder xmlString = new StringBuilder();
 
             try
             {
@@ -232,7 +232,7 @@ namespace CoreNet.ImageGen
                 settings.ConformanceLevel = ConformanceLevel.Document;
                 settings.CloseOutput = false;
 
-                using (XmlWriter writer = XmlWriter.Create(Headprint_Data_string, settings))
+                using (XmlWriter writer = XmlWriter.Create(xmlString, settings))
                 {
                     writer.WriteStartDocument();
                     writer.WriteStartElement("Date");
@@ -262,7 +262,7 @@ namespace CoreNet.ImageGen
                     }
                     else
                     {
-                        writer.WriteAttributeString("font_Type", font_Type.ToString());
+                        writer.WriteAttributeString("font_Type", font_Type);
                     }
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");
@@ -272,7 +272,7 @@ namespace CoreNet.ImageGen
                     // format is written exactly as stored, with no translation through the lookup
                     // tables. A null format throws here, and the method then returns an empty
                     // string.
-                    writer.WriteAttributeString("format", format.ToString());
+                    writer.WriteAttributeString("format", format);
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");
                     writer.WriteAttributeString("offset", offset.ToString());
@@ -290,16 +290,16 @@ namespace CoreNet.ImageGen
 
             // Make sure there is a return after each tag. 
             // Remove this to make sure everything is in one line if required.
-            Headprint_Data_string.Replace(">", ">\r\n");
+            xmlString.Replace(">", ">\r\n");
             // Entity references are turned back into raw characters, so a format string such as
             // "%d/%m/%Y" passes through unchanged, but a value containing '<' or '&' makes the
             // result ill-formed XML.
-            Headprint_Data_string.Replace("&amp;", "&");
-            Headprint_Data_string.Replace("&lt;", "<");
-            Headprint_Data_string.Replace("&gt;", ">");
-            Headprint_Data_string.Replace("&quot;", "\"");
-            Headprint_Data_string.Replace("&apos;", "'");
-            return Headprint_Data_string.ToString();
+            xmlString.Replace("&amp;", "&");
+            xmlString.Replace("&lt;", "<");
+            xmlString.Replace("&gt;", ">");
+            xmlString.Replace("&quot;", "\"");
+            xmlString.Replace("&apos;", "'");
+            return xmlString.ToString();
 
         }
 
@@ -325,7 +325,7 @@ namespace CoreNet.ImageGen
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("parameter");
-                writer.WriteAttributeString("format", format.ToString());
+                writer.WriteAttributeString("format", format);
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("parameter");
@@ -395,7 +395,7 @@ namespace CoreNet.ImageGen
                 }
                 else
                 {
-                    NameList.Add(name.ToString());
+                    NameList.Add(name);
                 }
             }
             return NameList;
@@ -407,157 +407,157 @@ namespace CoreNet.ImageGen
             // The keys must match the display strings from getAllDateTimeFormats exactly,
             // including case and separators, or a lookup returns null. "Shift code" is keyed here
             // but is not one of those display strings.
-            translatorFromDateLib.Add("Shift code", "%SC");
-            translatorFromDateLib.Add("Week within year", "%YW");
-            translatorFromDateLib.Add("Julian date", "%J");
-            translatorFromDateLib.Add("DD/MM/YYYY", "%d/%m/%Y");
-            translatorFromDateLib.Add("DD/MMM/YYYY", "%d/%b/%Y");
-            translatorFromDateLib.Add("DD/MM/YY", "%d/%m/%y");
-            translatorFromDateLib.Add("DD/MMM/YY", "%d/%b/%y");
-            translatorFromDateLib.Add("DD-MM-YY", "%d-%m-%y");
-            translatorFromDateLib.Add("DD-MMM-YY", "%d-%b-%y");
+            translatorToDateLib.Add("Shift code", "%SC");
+            translatorToDateLib.Add("Week within year", "%YW");
+            translatorToDateLib.Add("Julian date", "%J");
+            translatorToDateLib.Add("DD/MM/YYYY", "%d/%m/%Y");
+            translatorToDateLib.Add("DD/MMM/YYYY", "%d/%b/%Y");
+            translatorToDateLib.Add("DD/MM/YY", "%d/%m/%y");
+            translatorToDateLib.Add("DD/MMM/YY", "%d/%b/%y");
+            translatorToDateLib.Add("DD-MM-YY", "%d-%m-%y");
+            translatorToDateLib.Add("DD-MMM-YY", "%d-%b-%y");
 
             // DDD and DDDD map to %w and %W. What those tokens print is decided by the date
             // library that reads them, not by this table.
-            translatorFromDateLib.Add("DDD/MM/YYYY", "%w/%m/%Y");
-            translatorFromDateLib.Add("DDD/MMM/YYYY", "%w/%b/%Y");
-            translatorFromDateLib.Add("DDD/MM/YY", "%w/%m/%y");
-            translatorFromDateLib.Add("DDD/MMM/YY", "%w/%b/%y");
-            translatorFromDateLib.Add("DDD-MM-YY", "%w-%m-%y");
-            translatorFromDateLib.Add("DDD-MMM-YY", "%w-%b-%y");
+            translatorToDateLib.Add("DDD/MM/YYYY", "%w/%m/%Y");
+            translatorToDateLib.Add("DDD/MMM/YYYY", "%w/%b/%Y");
+            translatorToDateLib.Add("DDD/MM/YY", "%w/%m/%y");
+            translatorToDateLib.Add("DDD/MMM/YY", "%w/%b/%y");
+            translatorToDateLib.Add("DDD-MM-YY", "%w-%m-%y");
+            translatorToDateLib.Add("DDD-MMM-YY", "%w-%b-%y");
 
-            translatorFromDateLib.Add("DDDD/MM/YYYY", "%W/%m/%Y");
-            translatorFromDateLib.Add("DDDD/MMM/YYYY", "%W/%b/%Y");
-            translatorFromDateLib.Add("DDDD/MM/YY", "%W/%m/%y");
-            translatorFromDateLib.Add("DDDD/MMM/YY", "%W/%b/%y");
-            translatorFromDateLib.Add("DDDD-MM-YY", "%W-%m-%y");
-            translatorFromDateLib.Add("DDDD-MMM-YY", "%W-%b-%y");
+            translatorToDateLib.Add("DDDD/MM/YYYY", "%W/%m/%Y");
+            translatorToDateLib.Add("DDDD/MMM/YYYY", "%W/%b/%Y");
+            translatorToDateLib.Add("DDDD/MM/YY", "%W/%m/%y");
+            translatorToDateLib.Add("DDDD/MMM/YY", "%W/%b/%y");
+            translatorToDateLib.Add("DDDD-MM-YY", "%W-%m-%y");
+            translatorToDateLib.Add("DDDD-MMM-YY", "%W-%b-%y");
 
-            translatorFromDateLib.Add("MM/DD/YYYY", "%m/%d/%Y");
-            translatorFromDateLib.Add("MMM/DD/YYYY", "%b/%d/%Y");
-            translatorFromDateLib.Add("MM/DD/YY", "%m/%d/%y");
-            translatorFromDateLib.Add("MMM/DD/YY", "%b/%d/%y");
-            translatorFromDateLib.Add("MM-DD-YY", "%m-%d-%y");
-            translatorFromDateLib.Add("MMM-DD-YY", "%b-%d-%y");
+            translatorToDateLib.Add("MM/DD/YYYY", "%m/%d/%Y");
+            translatorToDateLib.Add("MMM/DD/YYYY", "%b/%d/%Y");
+            translatorToDateLib.Add("MM/DD/YY", "%m/%d/%y");
+            translatorToDateLib.Add("MMM/DD/YY", "%b/%d/%y");
+            translatorToDateLib.Add("MM-DD-YY", "%m-%d-%y");
+            translatorToDateLib.Add("MMM-DD-YY", "%b-%d-%y");
 
-            translatorFromDateLib.Add("MM/DDD/YYYY", "%m/%w/%Y");
-            translatorFromDateLib.Add("MMM/DDD/YYYY", "%b/%w/%Y");
-            translatorFromDateLib.Add("MM/DDD/YY", "%m/%w/%y");
-            translatorFromDateLib.Add("MMM/DDD/YY", "%b/%w/%y");
-            translatorFromDateLib.Add("MM-DDD-YY", "%m-%w-%y");
-            translatorFromDateLib.Add("MMM-DDD-YY", "%b-%w-%y");
+            translatorToDateLib.Add("MM/DDD/YYYY", "%m/%w/%Y");
+            translatorToDateLib.Add("MMM/DDD/YYYY", "%b/%w/%Y");
+            translatorToDateLib.Add("MM/DDD/YY", "%m/%w/%y");
+            translatorToDateLib.Add("MMM/DDD/YY", "%b/%w/%y");
+            translatorToDateLib.Add("MM-DDD-YY", "%m-%w-%y");
+            translatorToDateLib.Add("MMM-DDD-YY", "%b-%w-%y");
 
-            translatorFromDateLib.Add("MM/DDDD/YYYY", "%m/%W/%Y");
-            translatorFromDateLib.Add("MMM/DDDD/YYYY", "%b/%W/%Y");
-            translatorFromDateLib.Add("MM/DDDD/YY", "%m/%W/%y");
-            translatorFromDateLib.Add("MMM/DDDD/YY", "%b/%W/%y");
-            translatorFromDateLib.Add("MM-DDDD-YY", "%m-%W-%y");
-            translatorFromDateLib.Add("MMM-DDDD-YY", "%b-%W-%y");
+            translatorToDateLib.Add("MM/DDDD/YYYY", "%m/%W/%Y");
+            translatorToDateLib.Add("MMM/DDDD/YYYY", "%b/%W/%Y");
+            translatorToDateLib.Add("MM/DDDD/YY", "%m/%W/%y");
+            translatorToDateLib.Add("MMM/DDDD/YY", "%b/%W/%y");
+            translatorToDateLib.Add("MM-DDDD-YY", "%m-%W-%y");
+            translatorToDateLib.Add("MMM-DDDD-YY", "%b-%W-%y");
 
-            translatorFromDateLib.Add("YYYY/MM/DD", "%Y/%m/%d");
-            translatorFromDateLib.Add("YYYY/MMM/DD", "%Y/%b/%d");
-            translatorFromDateLib.Add("YY/MM/DD", "%y/%m/%d");
-            translatorFromDateLib.Add("YY/MMM/DD", "%y/%b/%d");
-            translatorFromDateLib.Add("YY-MM-DD", "%y-%m-%d");
-            translatorFromDateLib.Add("YY-MMM-DD", "%y-%b-%d");
+            translatorToDateLib.Add("YYYY/MM/DD", "%Y/%m/%d");
+            translatorToDateLib.Add("YYYY/MMM/DD", "%Y/%b/%d");
+            translatorToDateLib.Add("YY/MM/DD", "%y/%m/%d");
+            translatorToDateLib.Add("YY/MMM/DD", "%y/%b/%d");
+            translatorToDateLib.Add("YY-MM-DD", "%y-%m-%d");
+            translatorToDateLib.Add("YY-MMM-DD", "%y-%b-%d");
 
-            translatorFromDateLib.Add("YYYY/MM/DDD", "%Y/%m/%w");
-            translatorFromDateLib.Add("YYYY/MMM/DDD", "%Y/%b/%w");
-            translatorFromDateLib.Add("YY/MM/DDD", "%y/%m/%w");
-            translatorFromDateLib.Add("YY/MMM/DDD", "%y/%b/%w");
-            translatorFromDateLib.Add("YY-MM-DDD", "%y-%m-%w");
-            translatorFromDateLib.Add("YY-MMM-DDD", "%y-%b-%w");
+            translatorToDateLib.Add("YYYY/MM/DDD", "%Y/%m/%w");
+            translatorToDateLib.Add("YYYY/MMM/DDD", "%Y/%b/%w");
+            translatorToDateLib.Add("YY/MM/DDD", "%y/%m/%w");
+            translatorToDateLib.Add("YY/MMM/DDD", "%y/%b/%w");
+            translatorToDateLib.Add("YY-MM-DDD", "%y-%m-%w");
+            translatorToDateLib.Add("YY-MMM-DDD", "%y-%b-%w");
 
-            translatorFromDateLib.Add("YYYY/MM/DDDD", "%Y/%m/%W");
-            translatorFromDateLib.Add("YYYY/MMM/DDDD", "%Y/%b/%W");
-            translatorFromDateLib.Add("YY/MM/DDDD", "%y/%m/%W");
-            translatorFromDateLib.Add("YY/MMM/DDDD", "%y/%b/%W");
-            translatorFromDateLib.Add("YY-MM-DDDD", "%y-%m-%W");
-            translatorFromDateLib.Add("YY-MMM-DDDD", "%y-%b-%W");
+            translatorToDateLib.Add("YYYY/MM/DDDD", "%Y/%m/%W");
+            translatorToDateLib.Add("YYYY/MMM/DDDD", "%Y/%b/%W");
+            translatorToDateLib.Add("YY/MM/DDDD", "%y/%m/%W");
+            translatorToDateLib.Add("YY/MMM/DDDD", "%y/%b/%W");
+            translatorToDateLib.Add("YY-MM-DDDD", "%y-%m-%W");
+            translatorToDateLib.Add("YY-MMM-DDDD", "%y-%b-%W");
 
             // The hh formats use %H, so hours print in 24-hour form, e.g. "hh:mm" gives "%H:%M".
             // "mm" maps to %M, which is minutes, not month.
-            translatorFromDateLib.Add("hh:mm:ss", "%H:%M:%S");
-            translatorFromDateLib.Add("hh:mm", "%H:%M");
-            translatorFromDateLib.Add("hh", "%H");
-            translatorFromDateLib.Add("mm", "%M");
-            translatorFromDateLib.Add("ss", "%S");
+            translatorToDateLib.Add("hh:mm:ss", "%H:%M:%S");
+            translatorToDateLib.Add("hh:mm", "%H:%M");
+            translatorToDateLib.Add("hh", "%H");
+            translatorToDateLib.Add("mm", "%M");
+            translatorToDateLib.Add("ss", "%S");
         }
 
         // Fill the lookup table from date library format strings to format names
         public static void populateTranslatorFromDateLib()
         {
-            translatorToDateLib.Add("%SC", "Shift code");
-            translatorToDateLib.Add("%YW", "Week within year");
-            translatorToDateLib.Add("%J", "Julian date");
-            translatorToDateLib.Add("%d/%m/%Y", "DD/MM/YYYY");
-            translatorToDateLib.Add("%d/%b/%Y", "DD/MMM/YYYY");
-            translatorToDateLib.Add("%d/%m/%y", "DD/MM/YY");
-            translatorToDateLib.Add("%d/%b/%y", "DD/MMM/YY");
-            translatorToDateLib.Add("%d-%m-%y", "DD-MM-YY");
-            translatorToDateLib.Add("%d-%b-%y", "DD-MMM-YY");
+            translatorFromDateLib.Add("%SC", "Shift code");
+            translatorFromDateLib.Add("%YW", "Week within year");
+            translatorFromDateLib.Add("%J", "Julian date");
+            translatorFromDateLib.Add("%d/%m/%Y", "DD/MM/YYYY");
+            translatorFromDateLib.Add("%d/%b/%Y", "DD/MMM/YYYY");
+            translatorFromDateLib.Add("%d/%m/%y", "DD/MM/YY");
+            translatorFromDateLib.Add("%d/%b/%y", "DD/MMM/YY");
+            translatorFromDateLib.Add("%d-%m-%y", "DD-MM-YY");
+            translatorFromDateLib.Add("%d-%b-%y", "DD-MMM-YY");
 
-            translatorToDateLib.Add("%w/%m/%Y", "DDD/MM/YYYY");
-            translatorToDateLib.Add("%w/%b/%Y", "DDD/MMM/YYYY");
-            translatorToDateLib.Add("%w/%m/%y", "DDD/MM/YY");
-            translatorToDateLib.Add("%w/%b/%y", "DDD/MMM/YY");
-            translatorToDateLib.Add("%w-%m-%y", "DDD-MM-YY");
-            translatorToDateLib.Add("%w-%b-%y", "DDD-MMM-YY");
+            translatorFromDateLib.Add("%w/%m/%Y", "DDD/MM/YYYY");
+            translatorFromDateLib.Add("%w/%b/%Y", "DDD/MMM/YYYY");
+            translatorFromDateLib.Add("%w/%m/%y", "DDD/MM/YY");
+            translatorFromDateLib.Add("%w/%b/%y", "DDD/MMM/YY");
+            translatorFromDateLib.Add("%w-%m-%y", "DDD-MM-YY");
+            translatorFromDateLib.Add("%w-%b-%y", "DDD-MMM-YY");
 
-            translatorToDateLib.Add("%W/%m/%Y", "DDDD/MM/YYYY");
-            translatorToDateLib.Add("%W/%b/%Y", "DDDD/MMM/YYYY");
-            translatorToDateLib.Add("%W/%m/%y", "DDDD/MM/YY");
-            translatorToDateLib.Add("%W/%b/%y", "DDDD/MMM/YY");
-            translatorToDateLib.Add("%W-%m-%y", "DDDD-MM-YY");
-            translatorToDateLib.Add("%W-%b-%y", "DDDD-MMM-YY");
+            translatorFromDateLib.Add("%W/%m/%Y", "DDDD/MM/YYYY");
+            translatorFromDateLib.Add("%W/%b/%Y", "DDDD/MMM/YYYY");
+            translatorFromDateLib.Add("%W/%m/%y", "DDDD/MM/YY");
+            translatorFromDateLib.Add("%W/%b/%y", "DDDD/MMM/YY");
+            translatorFromDateLib.Add("%W-%m-%y", "DDDD-MM-YY");
+            translatorFromDateLib.Add("%W-%b-%y", "DDDD-MMM-YY");
 
-            translatorToDateLib.Add("%m/%d/%Y", "MM/DD/YYYY");
-            translatorToDateLib.Add("%b/%d/%Y", "MMM/DD/YYYY");
-            translatorToDateLib.Add("%m/%d/%y", "MM/DD/YY");
-            translatorToDateLib.Add("%b/%d/%y", "MMM/DD/YY");
-            translatorToDateLib.Add("%m-%d-%y", "MM-DD-YY");
-            translatorToDateLib.Add("%b-%d-%y", "MMM-DD-YY");
+            translatorFromDateLib.Add("%m/%d/%Y", "MM/DD/YYYY");
+            translatorFromDateLib.Add("%b/%d/%Y", "MMM/DD/YYYY");
+            translatorFromDateLib.Add("%m/%d/%y", "MM/DD/YY");
+            translatorFromDateLib.Add("%b/%d/%y", "MMM/DD/YY");
+            translatorFromDateLib.Add("%m-%d-%y", "MM-DD-YY");
+            translatorFromDateLib.Add("%b-%d-%y", "MMM-DD-YY");
 
-            translatorToDateLib.Add("%m/%w/%Y", "MM/DDD/YYYY");
-            translatorToDateLib.Add("%b/%w/%Y", "MMM/DDD/YYYY");
-            translatorToDateLib.Add("%m/%w/%y", "MM/DDD/YY");
-            translatorToDateLib.Add("%b/%w/%y", "MMM/DDD/YY");
-            translatorToDateLib.Add("%m-%w-%y", "MM-DDD-YY");
-            translatorToDateLib.Add("%b-%w-%y", "MMM-DDD-YY");
+            translatorFromDateLib.Add("%m/%w/%Y", "MM/DDD/YYYY");
+            translatorFromDateLib.Add("%b/%w/%Y", "MMM/DDD/YYYY");
+            translatorFromDateLib.Add("%m/%w/%y", "MM/DDD/YY");
+            translatorFromDateLib.Add("%b/%w/%y", "MMM/DDD/YY");
+            translatorFromDateLib.Add("%m-%w-%y", "MM-DDD-YY");
+            translatorFromDateLib.Add("%b-%w-%y", "MMM-DDD-YY");
 
-            translatorToDateLib.Add("%m/%W/%Y", "MM/DDDD/YYYY");
-            translatorToDateLib.Add("%b/%W/%Y", "MMM/DDDD/YYYY");
-            translatorToDateLib.Add("%m/%W/%y", "MM/DDDD/YY");
-            translatorToDateLib.Add("%b/%W/%y", "MMM/DDDD/YY");
-            translatorToDateLib.Add("%m-%W-%y", "MM-DDDD-YY");
-            translatorToDateLib.Add("%b-%W-%y", "MMM-DDDD-YY");
+            translatorFromDateLib.Add("%m/%W/%Y", "MM/DDDD/YYYY");
+            translatorFromDateLib.Add("%b/%W/%Y", "MMM/DDDD/YYYY");
+            translatorFromDateLib.Add("%m/%W/%y", "MM/DDDD/YY");
+            translatorFromDateLib.Add("%b/%W/%y", "MMM/DDDD/YY");
+            translatorFromDateLib.Add("%m-%W-%y", "MM-DDDD-YY");
+            translatorFromDateLib.Add("%b-%W-%y", "MMM-DDDD-YY");
 
-            translatorToDateLib.Add("%Y/%m/%d", "YYYY/MM/DD");
-            translatorToDateLib.Add("%Y/%b/%d", "YYYY/MMM/DD");
-            translatorToDateLib.Add("%y/%m/%d", "YY/MM/DD");
-            translatorToDateLib.Add("%y/%b/%d", "YY/MMM/DD");
-            translatorToDateLib.Add("%y-%m-%d", "YY-MM-DD");
-            translatorToDateLib.Add("%y-%b-%d", "YY-MMM-DD");
+            translatorFromDateLib.Add("%Y/%m/%d", "YYYY/MM/DD");
+            translatorFromDateLib.Add("%Y/%b/%d", "YYYY/MMM/DD");
+            translatorFromDateLib.Add("%y/%m/%d", "YY/MM/DD");
+            translatorFromDateLib.Add("%y/%b/%d", "YY/MMM/DD");
+            translatorFromDateLib.Add("%y-%m-%d", "YY-MM-DD");
+            translatorFromDateLib.Add("%y-%b-%d", "YY-MMM-DD");
 
-            translatorToDateLib.Add("%Y/%m/%w", "YYYY/MM/DDD");
-            translatorToDateLib.Add("%Y/%b/%w", "YYYY/MMM/DDD");
-            translatorToDateLib.Add("%y/%m/%w", "YY/MM/DDD");
-            translatorToDateLib.Add("%y/%b/%w", "YY/MMM/DDD");
-            translatorToDateLib.Add("%y-%m-%w", "YY-MM-DDD");
-            translatorToDateLib.Add("%y-%b-%w", "YY-MMM-DDD");
+            translatorFromDateLib.Add("%Y/%m/%w", "YYYY/MM/DDD");
+            translatorFromDateLib.Add("%Y/%b/%w", "YYYY/MMM/DDD");
+            translatorFromDateLib.Add("%y/%m/%w", "YY/MM/DDD");
+            translatorFromDateLib.Add("%y/%b/%w", "YY/MMM/DDD");
+            translatorFromDateLib.Add("%y-%m-%w", "YY-MM-DDD");
+            translatorFromDateLib.Add("%y-%b-%w", "YY-MMM-DDD");
 
-            translatorToDateLib.Add("%Y/%m/%W", "YYYY/MM/DDDD");
-            translatorToDateLib.Add("%Y/%b/%W", "YYYY/MMM/DDDD");
-            translatorToDateLib.Add("%y/%m/%W", "YY/MM/DDDD");
-            translatorToDateLib.Add("%y/%b/%W", "YY/MMM/DDDD");
-            translatorToDateLib.Add("%y-%m-%W", "YY-MM-DDDD");
-            translatorToDateLib.Add("%y-%b-%W", "YY-MMM-DDDD");
+            translatorFromDateLib.Add("%Y/%m/%W", "YYYY/MM/DDDD");
+            translatorFromDateLib.Add("%Y/%b/%W", "YYYY/MMM/DDDD");
+            translatorFromDateLib.Add("%y/%m/%W", "YY/MM/DDDD");
+            translatorFromDateLib.Add("%y/%b/%W", "YY/MMM/DDDD");
+            translatorFromDateLib.Add("%y-%m-%W", "YY-MM-DDDD");
+            translatorFromDateLib.Add("%y-%b-%W", "YY-MMM-DDDD");
 
-            translatorToDateLib.Add("%H:%M:%S", "hh:mm:ss");
-            translatorToDateLib.Add("%H:%M", "hh:mm");
-            translatorToDateLib.Add("%H", "hh");
-            translatorToDateLib.Add("%M", "mm");
-            translatorToDateLib.Add("%S", "ss");
+            translatorFromDateLib.Add("%H:%M:%S", "hh:mm:ss");
+            translatorFromDateLib.Add("%H:%M", "hh:mm");
+            translatorFromDateLib.Add("%H", "hh");
+            translatorFromDateLib.Add("%M", "mm");
+            translatorFromDateLib.Add("%S", "ss");
         }
 
         public Date()

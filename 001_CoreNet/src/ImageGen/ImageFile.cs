@@ -144,7 +144,7 @@ namespace CoreNet.ImageGen
             return _igFile.AddResource(rsrc, subType, Encoding.ASCII.GetBytes(name), Encoding.ASCII.GetBytes(path));
         }
 
-        public RESULT Save(string folder, bool xmlBased = true)
+        public RESULT Save(string filePath, bool xmlBased = true)
         {
             // check if switch alignment correct
             if (imgObjs.Any(o => o.Value.error != null))
@@ -161,10 +161,10 @@ namespace CoreNet.ImageGen
             {
                 // The XML is encoded as ASCII, so any non-ASCII character in item text is saved as
                 // '?'.
-                string temp = CreateXmlString();
+                string xml = CreateXmlString();
                 var res = _igFile.AddResource(IMAGE_FILE_RESOURCE.XML,
                                     0, Encoding.ASCII.GetBytes("MSG"),
-                                    Encoding.ASCII.GetBytes(temp), (uint)Encoding.ASCII.GetByteCount(temp));
+                                    Encoding.ASCII.GetBytes(xml), (uint)Encoding.ASCII.GetByteCount(xml));
                 if (res != RESULT.OK) return res;
             }
             else
@@ -173,9 +173,9 @@ namespace CoreNet.ImageGen
                 if (res != RESULT.OK) return res;
             }
 
-            // A null folder falls back to OpenedFilePath, which stays empty until a Load succeeds.
-            if (folder != null)
-                path = folder;
+            // A null filePath falls back to OpenedFilePath, which stays empty until a Load succeeds.
+            if (filePath != null)
+                path = filePath;
             else
                 path = OpenedFilePath;
             // Load later prefers this stored width over the one derived from the background, when
@@ -307,7 +307,7 @@ namespace CoreNet.ImageGen
                             double w;
                             if (double.TryParse(widthEl.First().Attribute("Width").Value, out w)) WidthInches = w;
                         }
-                        var heightEl = node.Elements("parameter").Where(e1 => e1.Attribute("Height") != null); ;
+                        var heightEl = node.Elements("parameter").Where(e1 => e1.Attribute("Height") != null);
                         if (heightEl != null && heightEl.Count() > 0)
                         {
                             double h;
@@ -316,78 +316,78 @@ namespace CoreNet.ImageGen
                         break;
 
                     case "Text":
-                        Text t1 = new Text(false, this);
-                        t1.LoadNode(node);
-                        t1.good_to_save = true;
+                        Text text = new Text(false, this);
+                        text.LoadNode(node);
+                        text.good_to_save = true;
                         // Keys follow document order: 0, 1, 2... since the collection was just
                         // cleared.
-                        imgObjs.Add(imgObjs.Count, t1);
+                        imgObjs.Add(imgObjs.Count, text);
                         // The page grows to cover each item and never shrinks here. Example: x =
                         // 1.5 in, 600 px at 300 dpi reaches 3.5 in, so the width becomes at least
                         // 3.5.
-                        this.WidthInches = Math.Max(t1.obj.x + (double)t1.img.width / t1.img.dpi_x, WidthInches);
-                        this.HeightInches = Math.Max(t1.obj.y + (double)t1.img.height / t1.img.dpi_y, HeightInches);
+                        this.WidthInches = Math.Max(text.obj.x + (double)text.img.width / text.img.dpi_x, WidthInches);
+                        this.HeightInches = Math.Max(text.obj.y + (double)text.img.height / text.img.dpi_y, HeightInches);
                         break;
 
                     case "Image":
-                        Image i1 = new Image(true, this);
-                        i1.LoadNode(node);
-                        i1.good_to_save = true;
-                        imgObjs.Add(imgObjs.Count, i1);
-                        this.WidthInches = Math.Max(i1.obj.x + (double)i1.img.width / i1.img.dpi_x, WidthInches);
-                        this.HeightInches = Math.Max(i1.obj.y + (double)i1.img.height / i1.img.dpi_y, HeightInches);
+                        Image image = new Image(true, this);
+                        image.LoadNode(node);
+                        image.good_to_save = true;
+                        imgObjs.Add(imgObjs.Count, image);
+                        this.WidthInches = Math.Max(image.obj.x + (double)image.img.width / image.img.dpi_x, WidthInches);
+                        this.HeightInches = Math.Max(image.obj.y + (double)image.img.height / image.img.dpi_y, HeightInches);
                         break;
 
                     case "Barcode":
                         // The first load only reads the type; the node is then loaded again into a
                         // barcode built for that type.
-                        Barcode b1 = new Barcode();
-                        b1.LoadNode(node);
-                        if (b1.type == "QR Code" || b1.type == "Maxicode")
-                            b1 = new Barcode(false);
+                        Barcode barcode = new Barcode();
+                        barcode.LoadNode(node);
+                        if (barcode.type == "QR Code" || barcode.type == "Maxicode")
+                            barcode = new Barcode(false);
                         else
-                            b1 = new Barcode();
-                        b1.LoadNode(node);
-                        b1.good_to_save = true;
-                        imgObjs.Add(imgObjs.Count, b1);
-                        this.WidthInches = Math.Max(b1.obj.x + (double)b1.img.width / b1.img.dpi_x, WidthInches);
-                        this.HeightInches = Math.Max(b1.obj.y + (double)b1.img.height / b1.img.dpi_y, HeightInches);
+                            barcode = new Barcode();
+                        barcode.LoadNode(node);
+                        barcode.good_to_save = true;
+                        imgObjs.Add(imgObjs.Count, barcode);
+                        this.WidthInches = Math.Max(barcode.obj.x + (double)barcode.img.width / barcode.img.dpi_x, WidthInches);
+                        this.HeightInches = Math.Max(barcode.obj.y + (double)barcode.img.height / barcode.img.dpi_y, HeightInches);
                         break;
 
                     case "Nozzle":
-                        Nozzle n1 = new Nozzle();
-                        n1.LoadNode(node);
-                        n1.good_to_save = true;
-                        imgObjs.Add(imgObjs.Count, n1);
-                        this.WidthInches = Math.Max(n1.obj.x + (double)n1.img.width / n1.img.dpi_x, WidthInches);
-                        this.HeightInches = Math.Max(n1.obj.y + (double)n1.img.height / n1.img.dpi_y, HeightInches);
+                        Nozzle nozzle = new Nozzle();
+                        nozzle.LoadNode(node);
+                        nozzle.good_to_save = true;
+                        imgObjs.Add(imgObjs.Count, nozzle);
+                        this.WidthInches = Math.Max(nozzle.obj.x + (double)nozzle.img.width / nozzle.img.dpi_x, WidthInches);
+                        this.HeightInches = Math.Max(nozzle.obj.y + (double)nozzle.img.height / nozzle.img.dpi_y, HeightInches);
                         break;
 
                     case "Shape":
-                        Shape s1 = new Shape(false, this);
-                        s1.LoadNode(node);
-                        s1.good_to_save = true;
-                        imgObjs.Add(imgObjs.Count, s1);
-                        this.WidthInches = Math.Max(s1.obj.x + (double)s1.img.width / s1.img.dpi_x, WidthInches);
-                        this.HeightInches = Math.Max(s1.obj.y + (double)s1.img.height / s1.img.dpi_y, HeightInches);
+                        Shape shape = new Shape(false, this);
+                        shape.LoadNode(node);
+                        shape.good_to_save = true;
+                        imgObjs.Add(imgObjs.Count, shape);
+                        this.WidthInches = Math.Max(shape.obj.x + (double)shape.img.width / shape.img.dpi_x, WidthInches);
+                        this.HeightInches = Math.Max(shape.obj.y + (double)shape.img.height / shape.img.dpi_y, HeightInches);
                         break;
 
                     case "OvpAlign":
-                        OvpAlign o1 = new OvpAlign(false);
-                        o1.LoadNode(node);
-                        o1.good_to_save = true;
-                        imgObjs.Add(imgObjs.Count, o1);
-                        this.WidthInches = Math.Max(o1.obj.x + (double)o1.img.width / o1.img.dpi_x, WidthInches);
-                        this.HeightInches = Math.Max(o1.obj.y + (double)o1.img.height / o1.img.dpi_y, HeightInches);
+                        OvpAlign ovpAlign = new OvpAlign(false);
+                        ovpAlign.LoadNode(node);
+                        ovpAlign.good_to_save = true;
+                        imgObjs.Add(imgObjs.Count, ovpAlign);
+                        this.WidthInches = Math.Max(ovpAlign.obj.x + (double)ovpAlign.img.width / ovpAlign.img.dpi_x, WidthInches);
+                        this.HeightInches = Math.Max(ovpAlign.obj.y + (double)ovpAlign.img.height / ovpAlign.img.dpi_y, HeightInches);
                         break;
 
                     case "Align":
-                        Align a1 = new Align(false);
-                        a1.LoadNode(node);
-                        a1.good_to_save = true;
-                        imgObjs.Add(imgObjs.Count, a1);
-                        this.WidthInches = Math.Max(a1.obj.x + (double)a1.img.width / a1.img.dpi_x, WidthInches);
-                        this.HeightInches = Math.Max(a1.obj.y + (double)a1.img.height / a1.img.dpi_y, HeightInches);
+                        Align align = new Align(false);
+                        align.LoadNode(node);
+                        align.good_to_save = true;
+                        imgObjs.Add(imgObjs.Count, align);
+                        this.WidthInches = Math.Max(align.obj.x + (double)align.img.width / align.img.dpi_x, WidthInches);
+                        this.HeightInches = Math.Max(align.obj.y + (double)align.img.height / align.img.dpi_y, HeightInches);
                         break;
                 }
             }
@@ -481,10 +481,10 @@ namespace CoreNet.ImageGen
         /// </summary>
         public byte[] CreateFile()
         {
-            string temp = CreateXmlString();
+            string xml = CreateXmlString();
             var res = _igFile.AddResource(IMAGE_FILE_RESOURCE.XML,
                                     0, Encoding.ASCII.GetBytes("MSG"),
-                                    Encoding.ASCII.GetBytes(temp), (uint)Encoding.ASCII.GetByteCount(temp));
+                                    Encoding.ASCII.GetBytes(xml), (uint)Encoding.ASCII.GetByteCount(xml));
             if (res != RESULT.OK) return null;
 
             return _igFile.CreateFile();

@@ -69,7 +69,7 @@ namespace CoreNet.ImageGen
 
         private static ImageGenModule _instance = null;
 
-        public enum SupporteddTypeOfImages { BarCode1D = 0, BarCode2D = 1, Counter = 2, Date = 3, Image = 4, Text = 5, shiftCode = 6 };
+        public enum SupportedTypeOfImages { BarCode1D = 0, BarCode2D = 1, Counter = 2, Date = 3, Image = 4, Text = 5, shiftCode = 6 };
 
         private string _messagePath = "";
 

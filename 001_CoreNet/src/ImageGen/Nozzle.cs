@@ -76,28 +76,28 @@ namespace CoreNet.ImageGen
                   Render();
             }
         }
-        private int _filCols = 2;
+        private int _fillCols = 2;
         public int FillCols
         {
-            get { return _filCols; }
+            get { return _fillCols; }
             set {
-                    if (_filCols == value) return;
-                    _filCols = value;
+                    if (_fillCols == value) return;
+                    _fillCols = value;
                     NotifyPropertyChanged("FillCols");
                     if (Fill.GetLength(1) != value)
                     {
                         // Fill is resized to the new column count while its row count stays the
                         // same. Existing cells are kept left-aligned, and any added columns start
                         // false.
-                        bool[,] temp = new Boolean[Fill.GetLength(0), _filCols];
-                        int copyCount = Math.Min(Fill.GetLength(1), _filCols);
+                        bool[,] temp = new Boolean[Fill.GetLength(0), _fillCols];
+                        int copyCount = Math.Min(Fill.GetLength(1), _fillCols);
 
                         for (int row = 0; row < Fill.GetLength(0); ++row)
                         {
                             // Array.Copy treats the 2-D array as flat row-major storage. Row r
                             // starts at r*columns, so going from 2 to 3 columns moves row 1 from
                             // offset 2 to offset 3.
-                            Array.Copy(Fill, row * Fill.GetLength(1), temp, row * _filCols, copyCount);
+                            Array.Copy(Fill, row * Fill.GetLength(1), temp, row * _fillCols, copyCount);
                         }
                         // Assigning the whole array goes through the Fill setter, so the pattern
                         // is redrawn once after the copy.
@@ -160,7 +160,7 @@ namespace CoreNet.ImageGen
             clone.Width = Width;
             // The Fill array is cloned so that the copy and the source never share pattern cells. The
             // column count goes with it, set directly so that the copied cells are not resized.
-            clone._filCols = _filCols;
+            clone._fillCols = _fillCols;
             clone.Fill = (bool[,])Fill.Clone();
             int count = 0;
             // The copy's colour list is padded so that every index in the source's colormap
