@@ -179,7 +179,7 @@ namespace CoreNet.ImageGen
                     }
                     else
                     {
-                        writer.WriteAttributeString("font_Type", font_Type.ToString());
+                        writer.WriteAttributeString("font_Type", font_Type);
                     }
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");

@@ -158,7 +158,7 @@ namespace CoreNet.ImageGen
                 System.IO.Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "images\\");
             string tmpPath = AppDomain.CurrentDomain.BaseDirectory + "images\\" + filename + "-cpy.bmp";
             ConvertBmpPathtoGrey(image_Path, tmpPath);
-            string imgTmp = image_Path;
+            string originalPath = image_Path;
             // Rendering stays off while image_Path points at the grey copy. Otherwise the setter
             // would render from the temporary file, and again after it is deleted.
             this._enableRender = false;
@@ -174,7 +174,7 @@ namespace CoreNet.ImageGen
             GC.WaitForPendingFinalizers();
             // The user's path is put back while rendering is still off, so restoring it causes no
             // render.
-            image_Path = imgTmp;
+            image_Path = originalPath;
             this._enableRender = true;
             return r;
         }
@@ -200,7 +200,7 @@ namespace CoreNet.ImageGen
             if (this.obj.y + height > Ig.HeightInches)
             { error = "Object Height Out of Bound"; return; }
             error = null;
-            string tmp = image_Path;
+            string iconPath = image_Path;
             // this is a workaround to load the icon at the right size after load
 
             if (image_Path != null && File.Exists(image_Path) && Path.GetExtension(image_Path) != ".raw")
@@ -215,7 +215,7 @@ namespace CoreNet.ImageGen
             }
 
             base.Render();
-            ((IconWrapper)obj).icon = Encoding.ASCII.GetBytes(tmp);
+            ((IconWrapper)obj).icon = Encoding.ASCII.GetBytes(iconPath);
         }
 
         public Image(bool render = true, ImageFile igFile = null, double Scale = 0) : base(igFile,Scale)
@@ -307,7 +307,7 @@ namespace CoreNet.ImageGen
                     writer.WriteAttributeString("image_Path", "." + image_Path.Substring(adi + 4));
                 }
                 else
-                    writer.WriteAttributeString("image_Path", image_Path.ToString());
+                    writer.WriteAttributeString("image_Path", image_Path);
 
                 writer.WriteEndElement();
 
@@ -367,7 +367,7 @@ namespace CoreNet.ImageGen
             writer.WriteStartElement("parameter");
             // Only the last backslash-separated segment is kept, so "C:\pics\logo.bmp" becomes
             // "/adi/images/logo.bmp".
-            writer.WriteAttributeString("image_Path", "/adi" + ( "/images/" + image_Path.ToString().Split('\\').Last()).ToString().Replace("\\", "/"));
+            writer.WriteAttributeString("image_Path", "/adi" + ("/images/" + image_Path.Split('\\').Last()).Replace("\\", "/"));
             writer.WriteEndElement();
 
             writer.WriteEndElement();
@@ -425,7 +425,6 @@ namespace CoreNet.ImageGen
                         tmpImage.CacheOption = BitmapCacheOption.OnLoad;
                         tmpImage.StreamSource = stream;
                     }
-                    tmpImage = null;
                     // The image is reloaded with OnLoad and IgnoreImageCache so that the pixels
                     // are read fully at EndInit and no cached decode of an earlier file with the
                     // same name is reused.
@@ -442,7 +441,6 @@ namespace CoreNet.ImageGen
                 {
                     SaveBitmapImage(tmpImage, AppDomain.CurrentDomain.BaseDirectory + "images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + ".bmp");
                     new_Name_File = AppDomain.CurrentDomain.BaseDirectory + "images\\" + tmpImage.UriSource.LocalPath.Split('/', '\\').Last().Split('.').First() + ".bmp";
-                    tmpImage = null;
                     tmpImage = new BitmapImage();
                     tmpImage.BeginInit();
                     tmpImage.UriSource = new Uri(new_Name_File);
@@ -455,7 +453,7 @@ namespace CoreNet.ImageGen
             }
             catch (Exception e)
             {
-                Console.WriteLine((("moveFileToLocalFolder have thrown excption :\r\n") + e.ToString()));
+                Console.WriteLine("moveFileToLocalFolder have thrown excption :\r\n" + e.ToString());
                 return false;
             }
             return true;
@@ -497,7 +495,6 @@ namespace CoreNet.ImageGen
             using (var fs = new FileStream(dst, FileMode.Create))
             {
                 encoder.Save(fs);
-                fs.Close();
             }
             GC.Collect();
             GC.WaitForPendingFinalizers();
@@ -518,8 +515,8 @@ namespace CoreNet.ImageGen
             returnValue.y_Position = this.y_Position;
             returnValue.image_Path = this.image_Path;
             returnValue.type = this.type;
-            returnValue.image_Width = (image_Width);
-            returnValue.image_Height = (image_Height);
+            returnValue.image_Width = image_Width;
+            returnValue.image_Height = image_Height;
             int count = 0;
             // ColorMapping is padded first so the loop below can index every slot that colormap
             // has.

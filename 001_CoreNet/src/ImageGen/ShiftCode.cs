@@ -121,14 +121,14 @@ namespace CoreNet.ImageGen
                     }
                     else
                     {
-                        writer.WriteAttributeString("font_Type", font_Type.ToString());
+                        writer.WriteAttributeString("font_Type", font_Type);
                     }
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");
                     writer.WriteAttributeString("color", "0x" + color.ToString("X"));
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");
-                    writer.WriteAttributeString("format", format.ToString());
+                    writer.WriteAttributeString("format", format);
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                 }
@@ -171,7 +171,7 @@ namespace CoreNet.ImageGen
                         writer.WriteAttributeString("Rotation", Rotation.ToString());
                         writer.WriteEndElement();
                 writer.WriteStartElement("parameter");
-                writer.WriteAttributeString("format", format.ToString());
+                writer.WriteAttributeString("format", format);
                 writer.WriteEndElement();
                 writer.WriteStartElement("parameter");
                 writer.WriteAttributeString("pt_Size", pt_Size.ToString());

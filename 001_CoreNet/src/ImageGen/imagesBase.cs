@@ -393,7 +393,7 @@ namespace CoreNet.ImageGen
                         // A long is saved as hex with a "0x" prefix, for example 33023 becomes
                         // "0x80FF". LoadNode parses it back from that form.
                         node.Add(new XElement("parameter",
-                            new XAttribute(info.Name.Substring(0), "0x" + ((long) info.GetValue(this, null)).ToString("X"))));
+                            new XAttribute(info.Name, "0x" + ((long) info.GetValue(this, null)).ToString("X"))));
                     }
                     else if (info.PropertyType == typeof(bool[,]))
                     {
@@ -408,7 +408,7 @@ namespace CoreNet.ImageGen
                         }
 
                         res = res.TrimEnd('#');
-                        node.Add(new XElement("parameter", new XAttribute(info.Name.Substring(0), res)));
+                        node.Add(new XElement("parameter", new XAttribute(info.Name, res)));
                     }
                     else if (info.PropertyType == typeof(Color2ByteMap[]))
                     {
@@ -418,7 +418,7 @@ namespace CoreNet.ImageGen
                             res = res + colors[i].Color + "," + colors[i].shift + ",0x" + colors[i].mask.ToString("X") +
                                   "#";
                         res = res.TrimEnd('#');
-                        node.Add(new XElement("parameter", new XAttribute(info.Name.Substring(0), res)));
+                        node.Add(new XElement("parameter", new XAttribute(info.Name, res)));
                     }
                     else if (TypeDescriptor.GetConverter(typeof(double)).IsValid(info))
                     {
@@ -427,13 +427,13 @@ namespace CoreNet.ImageGen
                         {
                             // Four decimal places, so 1.234567 is saved as 1.2346.
                             result = Math.Round(result, 4);
-                            node.Add(new XElement("parameter", new XAttribute(info.Name.Substring(0), result.ToString())));
+                            node.Add(new XElement("parameter", new XAttribute(info.Name, result.ToString())));
                         }
                     }
                     else
                     {
                         node.Add(new XElement("parameter",
-                            new XAttribute(info.Name.Substring(0), info.GetValue(this, null).ToString())));
+                            new XAttribute(info.Name, info.GetValue(this, null).ToString())));
                     }
 
             return node;
@@ -454,22 +454,22 @@ namespace CoreNet.ImageGen
             foreach (var iFace in GetType().GetInterfaces())
                 foreach (var info in iFace.GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
                 {
-                    var res = element.Elements("parameter").Where(e1 => e1.Attribute(info.Name.Substring(0)) != null);
-                    if (res == null || res.Count() <= 0) continue;
-                    var convert = info.GetCustomAttributesData();
-                    var otherData = res.First().Attribute(info.Name.Substring(0)).Value;
+                    var parameters = element.Elements("parameter").Where(e1 => e1.Attribute(info.Name) != null);
+                    if (parameters == null || parameters.Count() <= 0) continue;
+                    var attributes = info.GetCustomAttributesData();
+                    var savedValue = parameters.First().Attribute(info.Name).Value;
 
                     var innerType = Nullable.GetUnderlyingType(info.PropertyType) ?? info.PropertyType;
                     object data;
                     // The hex test runs first, so a long saved as "0x80FF" never reaches the grid
                     // or colormap branches. Convert.ToInt64 with base 16 accepts the prefix.
-                    if (otherData.ToString().StartsWith("0x"))
+                    if (savedValue.StartsWith("0x"))
                     {
-                        data = otherData == null ? null : (object) Convert.ToInt64(otherData, 16);
+                        data = savedValue == null ? null : (object) Convert.ToInt64(savedValue, 16);
                     }
-                    else if (byteMapRegex.IsMatch(otherData.ToString()) || info.Name == "Fill")
+                    else if (byteMapRegex.IsMatch(savedValue) || info.Name == "Fill")
                     {
-                        var rows = otherData.ToString().Split('#');
+                        var rows = savedValue.Split('#');
                         var columns = rows[0].Split(',').Length;
                         var colorsBits = new bool[rows.Length, columns];
                         for (var i = 0; i < rows.Length; i++)
@@ -481,13 +481,13 @@ namespace CoreNet.ImageGen
                         info.SetValue(this, colorsBits, null);
                         continue;
                     }
-                    else if (colorMapRegex.IsMatch(otherData.ToString()))
+                    else if (colorMapRegex.IsMatch(savedValue))
                     {
-                        var tmp = otherData.ToString().Split('#');
-                        var mapping = new Color2ByteMap[tmp.GetLength(0)];
+                        var entries = savedValue.Split('#');
+                        var mapping = new Color2ByteMap[entries.GetLength(0)];
                         for (var i = 0; i < mapping.GetLength(0); i++)
                         {
-                            var map = tmp[i].Split(',');
+                            var map = entries[i].Split(',');
                             mapping[i] = new Color2ByteMap();
                             mapping[i].Color = map[0];
                             mapping[i].shift = byte.Parse(map[1]);
@@ -502,14 +502,14 @@ namespace CoreNet.ImageGen
                     }
                     else if (info.PropertyType.IsEnum)
                     {
-                        data = Enum.Parse(info.PropertyType, otherData);
+                        data = Enum.Parse(info.PropertyType, savedValue);
                     }
-                    else if (convert.Count > 0 && convert[0].AttributeType == typeof(TypeConverterAttribute))
+                    else if (attributes.Count > 0 && attributes[0].AttributeType == typeof(TypeConverterAttribute))
                     {
-                        if ((Type) convert[0].ConstructorArguments[0].Value == typeof(DoubleConverter))
+                        if ((Type) attributes[0].ConstructorArguments[0].Value == typeof(DoubleConverter))
                         {
                             double dRes;
-                            if (!double.TryParse(otherData.ToString(), out dRes)) continue;
+                            if (!double.TryParse(savedValue, out dRes)) continue;
                             dRes = Math.Round(dRes, 4);
                             // The rounded value is passed on as a string, so the property that
                             // receives it has to be string-typed.
@@ -517,12 +517,12 @@ namespace CoreNet.ImageGen
                         }
                         else
                         {
-                            data = otherData == null ? null : Convert.ChangeType(otherData, innerType);
+                            data = savedValue == null ? null : Convert.ChangeType(savedValue, innerType);
                         }
                     }
                     else
                     {
-                        data = otherData == null ? null : Convert.ChangeType(otherData, innerType);
+                        data = savedValue == null ? null : Convert.ChangeType(savedValue, innerType);
                     }
 
                     info.SetValue(this, data, null);
@@ -621,17 +621,17 @@ namespace CoreNet.ImageGen
         private void AddColorObj(object val)
         {
             var colorToAdd = new ColorMap();
-            var c = ColorMapping.Where(o => o.Color.ToLower() == "k").ToArray();
+            var ck = ColorMapping.Where(o => o.Color.ToLower() == "k").ToArray();
             var cc = ColorMapping.Where(o => o.Color.ToLower() == "c").ToArray();
             var cm = ColorMapping.Where(o => o.Color.ToLower() == "m").ToArray();
             var cy = ColorMapping.Where(o => o.Color.ToLower() == "y").ToArray();
-            var max = Math.Max(c.Count(), Math.Max(cc.Count(), Math.Max(cm.Count(), cy.Count())));
+            var max = Math.Max(ck.Count(), Math.Max(cc.Count(), Math.Max(cm.Count(), cy.Count())));
 
             // New inks are added in rounds, in K, C, M, Y order: the first ink whose count is
             // below the highest count is the one added. For example, with only "K", max is 1 and C
             // has 0, so "C" is added. Matching is exact, so "K1" does not count as k.
-            if (c.Count() < max || max == 0)
-                colorToAdd.Color = "K" + (max > 1 ? c.Count().ToString() : "");
+            if (ck.Count() < max || max == 0)
+                colorToAdd.Color = "K" + (max > 1 ? ck.Count().ToString() : "");
             else if (cc.Count() < max)
                 colorToAdd.Color = "C" + (max > 1 ? cc.Count().ToString() : "");
             else if (cm.Count() < max)
@@ -665,7 +665,7 @@ namespace CoreNet.ImageGen
                 // Each entry takes the next byte of the packed color, in collection order, so
                 // reordering or removing an entry moves every later channel. For example, K=255
                 // then C=128 packs to 0x80FF.
-                colormap[i].shift = (byte) (0 + 8 * i);
+                colormap[i].shift = (byte) (8 * i);
 
                 // The loop variable shadows the color property, so the property needs this.color
                 // here, while the reset above still reaches the property.
@@ -685,9 +685,6 @@ namespace CoreNet.ImageGen
         protected void ConvertBmptoGrey(string dst)
         {
             var orgDstImage = BitmapSource.Create((int)img.width, (int)img.height, img.dpi_x, img.dpi_y, Helpers.BppToPixelFormat(img.bpp), Helpers.bppToBitmapPalette(img.bpp), img.data, img.rowStride);
-            var enSettings = new System.Drawing.Imaging.EncoderParameters(1);
-            var enSetting = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Compression, 6L);
-            enSettings.Param[0] = enSetting;
             // The page is converted to an 8-bit palette of 256 gray levels before it is written as
             // BMP.
             var result = new FormatConvertedBitmap(orgDstImage, System.Windows.Media.PixelFormats.Indexed8, System.Windows.Media.Imaging.BitmapPalettes.Gray256, 0);
@@ -697,7 +694,6 @@ namespace CoreNet.ImageGen
             using (var outFile = new FileStream(dst, FileMode.Create))
             {
                 encoder.Save(outFile);
-                outFile.Close();
             }
         }
 

@@ -67,7 +67,6 @@ namespace CoreNet.ImageGen.Screen
                 (((e.OriginalSource as TextBox).DataContext) as imagesBase).error = null;
             }
 
-            var source = e.Source;
         }
 
         /// <summary>
@@ -118,7 +117,7 @@ namespace CoreNet.ImageGen.Screen
                 // character of text, leaving the text empty.
                 if (textBox.SelectedText.Length == textBox.Text.Length)
                 {
-                    foreach (float oo in text)
+                    foreach (char ch in text)
                     {
                         stringbuilder.Remove(0, 1);
                     }

@@ -64,7 +64,6 @@ namespace CoreNet.ImageGen.Screen
                 (((e.OriginalSource as TextBox).DataContext) as imagesBase).error = null;
             }
 
-            var source = e.Source;
         }
 
         /// <summary>
@@ -110,7 +109,7 @@ namespace CoreNet.ImageGen.Screen
             {
                 if (textBox.SelectedText.Length == textBox.Text.Length)
                 {
-                    foreach (float oo in text)
+                    foreach (char ch in text)
                     {
                         stringbuilder.Remove(0, 1);
                     }
