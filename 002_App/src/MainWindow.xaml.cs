@@ -99,7 +99,7 @@ namespace App
         public string SettingsINIPath;
         public string LoadWifiPath = "Settings/Wifi.xml";
         public string SaveWifiPath = "Settings/Wifi.xml";
-        public WifiConfiguration wifiModelString = new WifiConfiguration();
+        public WifiConfiguration wifiModel = new WifiConfiguration();
 
         // Upgrade state shared by the upgrade windows.
         public Upgrade UpgradePage = new Upgrade();
@@ -277,7 +277,7 @@ namespace App
             {
                 bool started = UpgradePage.UpgradeSucceessfullyStarted;
                 UpgradePage.ProgressPercentage = started ? UpgradeWrapper.Progress : 0;
-                UpgradePage.ProgressPercentageString = UpgradePage.NewProperty;
+                UpgradePage.ProgressPercentageString = UpgradePage.ProgressText;
                 if (started && UpgradeWrapper.Progress < 100) return;
                 UpgradePage.UpgradeComplete = started;
                 UpgradePage.UpgradeInProgress = false;
@@ -409,10 +409,10 @@ namespace App
         {
             if (File.Exists(LoadWifiPath))
             {
-                wifiModelString.LoadXml(LoadWifiPath);
+                wifiModel.LoadXml(LoadWifiPath);
             }
             _wifiWindow.DataContext = null;
-            _wifiWindow.DataContext = wifiModelString;
+            _wifiWindow.DataContext = wifiModel;
             _wifiWindow.Show();
         }
 

@@ -76,12 +76,12 @@ namespace App
         {
             try
             {             
-                String m = Read();
-                while (!m.Trim().EndsWith(">>"))
+                String reply = Read();
+                while (!reply.Trim().EndsWith(">>"))
                 {
-                    m += Read();
+                    reply += Read();
                 }
-                return m;
+                return reply;
             }
             catch
             {
@@ -93,13 +93,13 @@ namespace App
         {
             try
             {
-                string m = ReadDataAsync();
+                string reply = ReadDataAsync();
                 // A ">>>" prompt at the end of the reply ends the wait in WriteDataSync.
-                if (m.Trim().EndsWith(">>>"))
+                if (reply.Trim().EndsWith(">>>"))
                 {
                     _waitResponse = false;
                 }
-                return m;
+                return reply;
             }
             catch
             {
@@ -237,7 +237,7 @@ namespace App
             }
             catch (Exception e)
             {
-                Console.WriteLine("EXCEPTION : " + e.Message.ToString());
+                Console.WriteLine("EXCEPTION : " + e.Message);
                 _isOpen = false;
                 return false;
             }
@@ -275,7 +275,7 @@ namespace App
             }
             catch (Exception ex)
             {
-                Console.WriteLine("EXCEPTION : " + ex.Message.ToString());
+                Console.WriteLine("EXCEPTION : " + ex.Message);
                 _isOpen = true;
             }
 
@@ -304,7 +304,7 @@ namespace App
             }
             catch (Exception e)
             {
-                Console.WriteLine("EXCEPTION : " + e.Message.ToString());
+                Console.WriteLine("EXCEPTION : " + e.Message);
             }
         }
 

@@ -336,7 +336,7 @@ namespace App
         /// No PropertyChanged is raised under this name, so bindings only pick up a new value when
         /// they read it again.
         /// </summary>
-        public String NewProperty // combine int + "%" in a new property
+        public String ProgressText // combine int + "%" in one text
         {
             get { return "Please Wait... " + ProgressPercentage + " % Complete"; }
         }
@@ -453,7 +453,7 @@ namespace App
                         // The selection is reset to the first entry each time a device is added.
                         TheSelectedIndex = 0;
                         DeviceSelected = true;
-                        String xx = usbhub["PNPDeviceID"].ToString();
+                        String pnpDeviceId = usbhub["PNPDeviceID"].ToString();
 
                         Console.WriteLine("USBHub device Friendly name:{0}", usbhub["Name"].ToString());
                         Console.WriteLine("Pnp Device ID:{0}", usbhub["PNPDeviceID"].ToString());
@@ -461,22 +461,22 @@ namespace App
                         Console.WriteLine("Description:{0}", usbhub["Description"].ToString());
 
                         String vid_string = "VID_";
-                        Int32 vid_Token = xx.IndexOf(vid_string);
+                        Int32 vid_Token = pnpDeviceId.IndexOf(vid_string);
                         String pid_string = "PID_";
-                        Int32 pid_Token = xx.IndexOf(pid_string);
+                        Int32 pid_Token = pnpDeviceId.IndexOf(pid_string);
 
                         // Vid:PID string parsing
 
                         if (vid_Token != -1)
                         {
-                            VendorID = xx.Substring(vid_Token + vid_string.Length, 4);
+                            VendorID = pnpDeviceId.Substring(vid_Token + vid_string.Length, 4);
                         }
 
                         if (pid_Token != -1)
                         {
                             // ProductID is the four characters after "PID_", so "PID_DF11" gives
                             // "DF11". Substring throws if fewer than four characters follow.
-                            ProductID = xx.Substring(pid_Token + pid_string.Length, 4);
+                            ProductID = pnpDeviceId.Substring(pid_Token + pid_string.Length, 4);
                         }
                     }
                 }
@@ -491,7 +491,7 @@ namespace App
                         UsbNames.Add("Unk STM Device DFU Mode", usbhub["PNPDeviceID"].ToString());
                         TheSelectedIndex = 0;
                         DeviceSelected = true;
-                        String xx = usbhub["PNPDeviceID"].ToString();
+                        String pnpDeviceId = usbhub["PNPDeviceID"].ToString();
 
                         Console.WriteLine("USBHub device Friendly name:{0}", "Unk STM Device DFU Mode");
                         Console.WriteLine("Pnp Device ID:{0}", usbhub["PNPDeviceID"].ToString());
@@ -499,20 +499,20 @@ namespace App
                         Console.WriteLine("Description:{0}", usbhub["Description"].ToString());
 
                         String vid_string = "VID_";
-                        Int32 vid_Token = xx.IndexOf(vid_string);
+                        Int32 vid_Token = pnpDeviceId.IndexOf(vid_string);
                         String pid_string = "PID_";
-                        Int32 pid_Token = xx.IndexOf(pid_string);
+                        Int32 pid_Token = pnpDeviceId.IndexOf(pid_string);
 
                         // Vid:PID string parsing
 
                         if (vid_Token != -1)
                         {
-                            VendorID = xx.Substring(vid_Token + vid_string.Length, 4);
+                            VendorID = pnpDeviceId.Substring(vid_Token + vid_string.Length, 4);
                         }
 
                         if (pid_Token != -1)
                         {
-                            ProductID = xx.Substring(pid_Token + pid_string.Length, 4);
+                            ProductID = pnpDeviceId.Substring(pid_Token + pid_string.Length, 4);
                         }
                     }
                 }

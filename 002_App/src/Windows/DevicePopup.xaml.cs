@@ -22,14 +22,12 @@ namespace App.Windows
     {
         private MainWindow _parent;
 
-        public ObservableCollection<string> _tempM = new ObservableCollection<string>();
         private ObservableCollection<string> _mountPoints = new ObservableCollection<string>();
         /// <summary>
         /// Port names are read once when the dialog is built; only assigning PortNames refreshes
         /// the bound list.
         /// </summary>
-        public ObservableCollection<string> _temp = new ObservableCollection<string>(SerialPort.GetPortNames());
-        private ObservableCollection<string> _portNames = new ObservableCollection<string>();
+        private ObservableCollection<string> _portNames = new ObservableCollection<string>(SerialPort.GetPortNames());
 
         private bool SetMountPointProblem = false;
         private int SelectedI = -1;
@@ -57,20 +55,20 @@ namespace App.Windows
 
         public ObservableCollection<string> MountPoints
         {
-            get { return _tempM; }
+            get { return _mountPoints; }
             set
             {
-                _tempM = value;
+                _mountPoints = value;
                 NotifyPropertyChanged("MountPoints");
             }
         }
 
         public ObservableCollection<string> PortNames
         {
-            get { return _temp; }
+            get { return _portNames; }
             set
             {
-                _temp = value;
+                _portNames = value;
                 NotifyPropertyChanged("PortNames");
 
             }
@@ -319,8 +317,8 @@ namespace App.Windows
                     // Thread.Sleep blocks the calling thread for up to six seconds in total.
                     for (int i = 0; i < 3; i++)
                     {
-                        byte[] controlC = { 0x04 };
-                        _parent.ConsolePage.SerialPort.Write(controlC, 0, 1);
+                        byte[] controlD = { 0x04 };
+                        _parent.ConsolePage.SerialPort.Write(controlD, 0, 1);
                         Thread.Sleep(2000);
 
                         if (!_parent.Port.IsOpen)
@@ -432,9 +430,9 @@ namespace App.Windows
                     // Keeps the first character after the last 'x', e.g. "0x1234" splits into "0"
                     // and "1234", giving '1'. The empty check comes first because "" splits into
                     // one empty piece and [0] on it would throw.
-                    string[] bleh = _parent.DBWindow.FPGA_Version.Split('x');
+                    string[] versionParts = _parent.DBWindow.FPGA_Version.Split('x');
                     if(_parent.DBWindow.FPGA_Version != string.Empty)
-                        _parent.FPGA_V = bleh[bleh.Length - 1][0];
+                        _parent.FPGA_V = versionParts[versionParts.Length - 1][0];
 
                     if (_parent.DBWindow.FPGA_Version == string.Empty)
                     {
@@ -506,11 +504,11 @@ namespace App.Windows
                     }
 
                     _parent.recieved_data = "";
-                    DateTime _time = DateTime.Now;
+                    DateTime now = DateTime.Now;
                     // Day of week is the board's order, Monday = 1 to Sunday = 7, turned from .NET's
                     // Sunday = 0 to Saturday = 6. The last field maps milliseconds 0..999 to
                     // 255..6, e.g. 500 ms gives 255 - 125 = 130.
-                    string RTCCommand = "rtc.datetime((" + _time.Year.ToString() + "," + _time.Month.ToString() + "," + _time.Day.ToString() + "," + (((int)_time.DayOfWeek + 6) % 7 + 1).ToString() + "," + _time.Hour.ToString() + "," + _time.Minute.ToString() + "," + _time.Second.ToString() + "," + (255 - _time.Millisecond / 4).ToString() + "))\r\n";
+                    string RTCCommand = "rtc.datetime((" + now.Year.ToString() + "," + now.Month.ToString() + "," + now.Day.ToString() + "," + (((int)now.DayOfWeek + 6) % 7 + 1).ToString() + "," + now.Hour.ToString() + "," + now.Minute.ToString() + "," + now.Second.ToString() + "," + (255 - now.Millisecond / 4).ToString() + "))\r\n";
                     _parent.ConsolePage.WriteDataSync(RTCCommand, true);
                     if (!_parent.WaitResponse(100))
                     {

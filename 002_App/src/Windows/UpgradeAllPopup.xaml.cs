@@ -486,8 +486,8 @@ namespace App.Windows
                 // FPGA_V is the first character after the last 'x' of the reply, so "0x3a1f" gives
                 // '3'. An empty reply leaves FPGA_V unchanged, and so does a closed console port;
                 // the check below then uses the earlier value.
-                String[] sourceBarrel = this._parent.DBWindow.FPGA_Version.Split('x');
-                if (this._parent.DBWindow.FPGA_Version != String.Empty) this._parent.FPGA_V = sourceBarrel[sourceBarrel.Length - 1][0];
+                String[] versionParts = this._parent.DBWindow.FPGA_Version.Split('x');
+                if (this._parent.DBWindow.FPGA_Version != String.Empty) this._parent.FPGA_V = versionParts[versionParts.Length - 1][0];
                 if (this._parent.DBWindow.FPGA_Version == String.Empty)
                 {
                     this._parent.Logger.Log(Logger.LoggingLevel.Debug, "Upgrade FPGA Version Get: {0}", "Value from the unit is not received!" );
@@ -548,8 +548,7 @@ namespace App.Windows
 
         async private Task HandleZip()
         {
-            String tmp = "";
-            tmp = Directory.GetCurrentDirectory();
+            String currentDirectory = Directory.GetCurrentDirectory();
             // This throws if the Upgrade folder is missing on the unit drive. The previous
             // directory is saved just above and restored at the end of the method.
             System.IO.Directory.SetCurrentDirectory(this._parent.CurrentDrive + "/Upgrade");
@@ -678,9 +677,9 @@ namespace App.Windows
                 }
             }
 
-            if (tmp != "")
+            if (currentDirectory != "")
             {
-                System.IO.Directory.SetCurrentDirectory(tmp);
+                System.IO.Directory.SetCurrentDirectory(currentDirectory);
             }
 
 
@@ -736,7 +735,7 @@ namespace App.Windows
                 // Eject the drive to prevent write errors while syncing/flushing drive
                 if (this._parent.CurrentDrive != null)
                 {
-                    this._parent.usbEject.Eject(this._parent.usbEject.USBEject1(this._parent.CurrentDrive));
+                    this._parent.usbEject.Eject(this._parent.usbEject.LockAndDismount(this._parent.CurrentDrive));
                     this._parent.CurrentDrive = null;
                 }
                 this._parent.Logger.Log(Logger.LoggingLevel.Info, " Upgrade: {0}", "Transfering the python codes to the unit for Upgrade Application procedure");
@@ -796,7 +795,7 @@ namespace App.Windows
                 // Eject the drive to prevent write errors while syncing/flushing drive
                 if (this._parent.CurrentDrive != null)
                 {
-                    this._parent.usbEject.Eject(this._parent.usbEject.USBEject1(this._parent.CurrentDrive));
+                    this._parent.usbEject.Eject(this._parent.usbEject.LockAndDismount(this._parent.CurrentDrive));
                     this._parent.CurrentDrive = null;
                 }
                 this._parent.Logger.Log(Logger.LoggingLevel.Info, " Upgrade: {0}", "Transfering the python codes to the unit for Upgrade Application procedure");
@@ -823,9 +822,8 @@ namespace App.Windows
                     this._parent.UpgradePage.VerifyInProgress = false;
                     this._parent.UpgradePage.UpgradeAppInProgress = false;
                     var uiContext = Application.Current.Dispatcher;
-                    string time = "";
                     // The timestamp has no colons because Windows file names cannot contain them.
-                    time = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+                    string time = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
                     uiContext.Invoke(System.Windows.Threading.DispatcherPriority.ApplicationIdle,
                         new ThreadStart(delegate
                         {

@@ -160,20 +160,20 @@ namespace App.Windows
             }
             if(_parent.UpgradePage.UsbNames.Count!=0)
             {
-                byte[] ToBytes = System.Text.Encoding.ASCII.GetBytes(_parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem] + "\0");
+                byte[] nameBytes = System.Text.Encoding.ASCII.GetBytes(_parent.UpgradePage.UsbNames[(string)DeviceMenu.SelectedItem] + "\0");
                 unsafe
                 {
-                    fixed (byte* p = ToBytes)
+                    fixed (byte* p = nameBytes)
                     {
                         _parent.UpgradeWrapper.CurrDFUName = (sbyte*)p;
                     }
                 }
             }
 
-            byte[] ToBytesPath = System.Text.Encoding.ASCII.GetBytes(_parent.UpgradePage.OpenPath + "\0");
+            byte[] pathBytes = System.Text.Encoding.ASCII.GetBytes(_parent.UpgradePage.OpenPath + "\0");
             unsafe
             {
-                fixed (byte* p = ToBytesPath)
+                fixed (byte* p = pathBytes)
                 {
                     _parent.UpgradePage.UpgradeSucceessfullyStarted = _parent.UpgradeWrapper.Upgrade((sbyte*)p);
                 }
@@ -301,7 +301,7 @@ namespace App.Windows
             {
                 if (_parent.CurrentDrive != null)
                 {
-                    _parent.usbEject.Eject(_parent.usbEject.USBEject1(_parent.CurrentDrive));
+                    _parent.usbEject.Eject(_parent.usbEject.LockAndDismount(_parent.CurrentDrive));
                     _parent.CurrentDrive = null;
                 }
                 _parent.ConsolePage.WriteDataSync("quit", true);
@@ -346,7 +346,7 @@ namespace App.Windows
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void EraseAllButton_Click(object sender, RoutedEventArgs e)
         {
             if (_parent.UpgradeWrapper.EraseAll() == true)
             {
