@@ -142,14 +142,6 @@ namespace App.Windows
 
         }
         /// <summary>
-        /// Save-time range for the frontlight value, the same as IsValid here.
-        /// </summary>
-        public static bool IsValidDac(string str)
-        {
-            int val;
-            return int.TryParse(str, out val) && val >= 0 && val <= 100;
-        }
-        /// <summary>
         /// Outcome of the last SaveTask: 1 only when every command got a response, otherwise 0. It
         /// is written on the worker thread and read after the await.
         /// </summary>
@@ -173,7 +165,7 @@ namespace App.Windows
 
             // The wait window is already visible, so this early return has to close it before
             // showing the message, and to free the port again.
-            if (IsValidDac(Frontlight_Num.Text) == false)
+            if (IsValid(Frontlight_Num.Text) == false)
             {
                 _parent.Logger.Log(CoreNet.Logger.LoggingLevel.Warning, " LCD Settings: {0}", "The value you are trying to save for Frontlight is not between 0-100! Please Enter a value between 0-100");
                 _parent.WaitWindow.Close();

@@ -269,12 +269,12 @@ namespace App.Windows
                         return;
                     }
                     #region Set Load_Setttings
-                    string temp;
+                    string command;
 
                     // Values are sent inside single quotes, for example BUZZER_VOLUME '2'.
-                    temp = "DB.config.set('Zebra','BUZZER_VOLUME','" + EscapeConfigValue(_parent.BV_Text) + "')\r\n";
+                    command = "DB.config.set('Zebra','BUZZER_VOLUME','" + EscapeConfigValue(_parent.BV_Text) + "')\r\n";
                     _parent.recieved_data = "";
-                    _parent.ConsolePage.WriteDataSync(temp, true);
+                    _parent.ConsolePage.WriteDataSync(command, true);
 
                     if (!_parent.WaitResponse(100))
                     {
@@ -283,9 +283,9 @@ namespace App.Windows
                         return;
                     }
 
-                    temp = "DB.config.set('Zebra','BUZZER_DURATION','" + EscapeConfigValue(_parent.BD_Text) + "')\r\n";
+                    command = "DB.config.set('Zebra','BUZZER_DURATION','" + EscapeConfigValue(_parent.BD_Text) + "')\r\n";
                     _parent.recieved_data = "";
-                    _parent.ConsolePage.WriteDataSync(temp, true);
+                    _parent.ConsolePage.WriteDataSync(command, true);
 
                     if (!_parent.WaitResponse(100))
                     {
@@ -294,9 +294,9 @@ namespace App.Windows
                         return;
                     }
 
-                    temp = "DB.config.set('Zebra','DECODEBEEP_ENABLE','" + EscapeConfigValue(_parent.DE_Text) + "')\r\n";
+                    command = "DB.config.set('Zebra','DECODEBEEP_ENABLE','" + EscapeConfigValue(_parent.DE_Text) + "')\r\n";
                     _parent.recieved_data = "";
-                    _parent.ConsolePage.WriteDataSync(temp, true);
+                    _parent.ConsolePage.WriteDataSync(command, true);
 
                     if (!_parent.WaitResponse(100))
                     {
@@ -305,9 +305,9 @@ namespace App.Windows
                         return;
                     }
 
-                    temp = "DB.config.set('Zebra','MAXICODE_ENABLE','" + EscapeConfigValue(_parent.ME_Text) + "')\r\n";
+                    command = "DB.config.set('Zebra','MAXICODE_ENABLE','" + EscapeConfigValue(_parent.ME_Text) + "')\r\n";
                     _parent.recieved_data = "";
-                    _parent.ConsolePage.WriteDataSync(temp, true);
+                    _parent.ConsolePage.WriteDataSync(command, true);
 
                     if (!_parent.WaitResponse(100))
                     {
@@ -316,9 +316,9 @@ namespace App.Windows
                         return;
                     }
 
-                    temp = "DB.config.set('Zebra','CODE128_ENABLE','" + EscapeConfigValue(_parent.CE_Text) + "')\r\n";
+                    command = "DB.config.set('Zebra','CODE128_ENABLE','" + EscapeConfigValue(_parent.CE_Text) + "')\r\n";
                     _parent.recieved_data = "";
-                    _parent.ConsolePage.WriteDataSync(temp, true);
+                    _parent.ConsolePage.WriteDataSync(command, true);
 
                     if (!_parent.WaitResponse(100))
                     {

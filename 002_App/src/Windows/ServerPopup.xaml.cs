@@ -356,12 +356,12 @@ namespace App.Windows
         {
             int val;
             // int.TryParse also accepts a leading sign or surrounding spaces, so "-0" counts as 0.
-            return (int.TryParse(str, out val) && (val >= 0) & ((val <= 255)));
+            return int.TryParse(str, out val) && val >= 0 && val <= 255;
         }
         public static bool IsValidNum (string str)
         {
             int val;
-            return (int.TryParse(str, out val));
+            return int.TryParse(str, out val);
         }
         /////////<summary>
         ///Method <c>CloseServer</c> closes the popup if user clicks the close button in the popup
@@ -395,7 +395,7 @@ namespace App.Windows
         public static bool IsValidPort(string str)
         {
             int val;
-            return (int.TryParse(str, out val) && (val >= 0) & ((val <= 65535)));
+            return int.TryParse(str, out val) && val >= 0 && val <= 65535;
         }
 
         /////////<summary>
@@ -409,7 +409,7 @@ namespace App.Windows
             this.Visibility = Visibility.Hidden;
         }
 
-        private void EraseButton_Click(object sender, RoutedEventArgs e)
+        private void EraseFileServerButton_Click(object sender, RoutedEventArgs e)
         {
             FileServer1.Text = "";
             FileServer2.Text = "";
@@ -418,7 +418,7 @@ namespace App.Windows
             FilePortNum.Text = "";
         }
 
-        private void EraseButton_Click1(object sender, RoutedEventArgs e)
+        private void ErasePrimServerButton_Click(object sender, RoutedEventArgs e)
         {
             PrimServer1.Text = "";
             PrimServer2.Text = "";
@@ -427,7 +427,7 @@ namespace App.Windows
             PrimPortNum.Text = "";
         }
 
-        private void EraseButton_Click2(object sender, RoutedEventArgs e)
+        private void EraseAltServerButton_Click(object sender, RoutedEventArgs e)
         {
             AltServer1.Text = "";
             AltServer2.Text = "";
@@ -436,7 +436,7 @@ namespace App.Windows
             AltPortNum.Text = "";
         }
 
-        private void EraseButton_Click3(object sender, RoutedEventArgs e)
+        private void EraseListenPortButton_Click(object sender, RoutedEventArgs e)
         {
             ListenPortNum.Text = "";
         }

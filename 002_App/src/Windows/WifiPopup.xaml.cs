@@ -54,7 +54,7 @@ namespace App.Windows
                     // have all been sent.
                     _parent.ConsoleEnabled = false;
 
-                    string txCmd = "Py_SDK.Net.SetNetworkBand('" + _parent.wifiModelString.BString + "')\r\n";
+                    string txCmd = "Py_SDK.Net.SetNetworkBand('" + _parent.wifiModel.BString + "')\r\n";
                     _parent.recieved_data = "";
                     _parent.ConsolePage.WriteDataSync(txCmd, true);
                     if (!_parent.WaitResponse(100))
@@ -63,7 +63,7 @@ namespace App.Windows
                         resultResponse = 0;
                     }
 
-                    txCmd = "Py_SDK.Net.SetSSID('" + EscapeForCommand(_parent.wifiModelString.BasicInfo.SSID) + "')\r\n";
+                    txCmd = "Py_SDK.Net.SetSSID('" + EscapeForCommand(_parent.wifiModel.BasicInfo.SSID) + "')\r\n";
                     _parent.recieved_data = "";
                     _parent.ConsolePage.WriteDataSync(txCmd, true);
                     if (!_parent.WaitResponse(100))
@@ -76,7 +76,7 @@ namespace App.Windows
                     // example 63 characters, goes as a passphrase.
                     if (password.Length == 64 && OnlyHexInString(password))
                     {
-                        txCmd = "Py_SDK.Net.SetSecuritySuite('" + _parent.wifiModelString.SecInfo.Suite + "',authentication ='PSK',option='Key Type:Hex;Key:" + password + "')\r\n";
+                        txCmd = "Py_SDK.Net.SetSecuritySuite('" + _parent.wifiModel.SecInfo.Suite + "',authentication ='PSK',option='Key Type:Hex;Key:" + password + "')\r\n";
                         _parent.recieved_data = "";
                         _parent.ConsolePage.WriteDataSync(txCmd, true);
                         if (!_parent.WaitResponse(100))
@@ -87,7 +87,7 @@ namespace App.Windows
                     }
                     else
                     {
-                        txCmd = "Py_SDK.Net.SetSecuritySuite('" + _parent.wifiModelString.SecInfo.Suite + "')\r\n";
+                        txCmd = "Py_SDK.Net.SetSecuritySuite('" + _parent.wifiModel.SecInfo.Suite + "')\r\n";
                         _parent.recieved_data = "";
                         _parent.ConsolePage.WriteDataSync(txCmd, true);
                         if (!_parent.WaitResponse(100))
@@ -138,12 +138,12 @@ namespace App.Windows
         {
             // Cleared at the end of the handler, whatever the result.
             _parent.PortBusy = true;
-            PasswordBox my = (sender as Button).CommandParameter as PasswordBox;
+            PasswordBox passwordBox = (sender as Button).CommandParameter as PasswordBox;
             // While the text box is shown, typing does not update the PasswordBox, so the visible
             // text is copied back first.
             if (ShowPasswordBox.IsChecked == true)
             {
-                my.Password = PasswordShow.Text;
+                passwordBox.Password = PasswordShow.Text;
             }
             // Runs synchronously on the UI thread. This closes the settings window and shows the
             // wait window before the serial work starts.
@@ -161,7 +161,7 @@ namespace App.Windows
             }));
             // Read here on the UI thread, because the PasswordBox cannot be reached from the
             // worker task.
-            var pass = my.Password;
+            var pass = passwordBox.Password;
             await Task.Run( () => SaveTask(pass) );
             // The await resumes on the UI thread, so the wait window can be updated directly.
             if (resultResponse == 1)
@@ -187,10 +187,10 @@ namespace App.Windows
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            string my = ((sender as CheckBox).CommandParameter as PasswordBox).Password;
+            string password = ((sender as CheckBox).CommandParameter as PasswordBox).Password;
             Passwordtxt.Visibility = Visibility.Collapsed;
             PasswordShow.Visibility = Visibility.Visible;
-            PasswordShow.Text = my;
+            PasswordShow.Text = password;
         }
 
         /// <summary>
