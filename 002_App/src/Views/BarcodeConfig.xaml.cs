@@ -251,7 +251,7 @@ namespace App.Views
 
         }
 
-        private void EraseButton_Click(object sender, RoutedEventArgs e)
+        private void EraseFileServerButton_Click(object sender, RoutedEventArgs e)
         {
             FileServer1.Text = "";
             FileServer2.Text = "";
@@ -259,7 +259,7 @@ namespace App.Views
             FileServer4.Text = "";
             FilePortNum.Text = "";
         }
-        private void EraseButton_Click1(object sender, RoutedEventArgs e)
+        private void ErasePrimServerButton_Click(object sender, RoutedEventArgs e)
         {
             PrimServer1.Text = "";
             PrimServer2.Text = "";
@@ -267,7 +267,7 @@ namespace App.Views
             PrimServer4.Text = "";
             PrimPortNum.Text = "";
         }
-        private void EraseButton_Click2(object sender, RoutedEventArgs e)
+        private void EraseAltServerButton_Click(object sender, RoutedEventArgs e)
         {
             AltServer1.Text = "";
             AltServer2.Text = "";
@@ -275,23 +275,23 @@ namespace App.Views
             AltServer4.Text = "";
             AltPortNum.Text = "";
         }
-        private void EraseButton_Click3(object sender, RoutedEventArgs e)
+        private void EraseListenPortButton_Click(object sender, RoutedEventArgs e)
         {
             ListenPortNum.Text = "";
         }
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            var data = (sender as CheckBox).CommandParameter as PasswordBox;
-            String passwordA = data.Password;           //Assign textbox data to field1
+            var passwordBox = (sender as CheckBox).CommandParameter as PasswordBox;
+            String password = passwordBox.Password;           //Assign textbox data to field1
             Passwordtxt.Visibility = System.Windows.Visibility.Hidden;
             PasswordShow.Visibility = System.Windows.Visibility.Visible; //Set the textbox1 to visible
-            PasswordShow.Text = passwordA;             // Assign field1 to the textbox2
+            PasswordShow.Text = password;             // Assign field1 to the textbox2
         }
 
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
-            var data = (sender as CheckBox).CommandParameter as PasswordBox; //Assign the passwordbox that is binded using commandparameter
-            data.Password = PasswordShow.Text;          //Assign the textbox2 data to passwordbox
+            var passwordBox = (sender as CheckBox).CommandParameter as PasswordBox; //Assign the passwordbox that is binded using commandparameter
+            passwordBox.Password = PasswordShow.Text;          //Assign the textbox2 data to passwordbox
             Passwordtxt.Visibility = System.Windows.Visibility.Visible; //set the passwordbox to visible
             PasswordShow.Visibility = System.Windows.Visibility.Hidden;    //Hide the textbox2
         }
@@ -300,10 +300,10 @@ namespace App.Views
         {
             Button button = sender as Button;
             result = 1;
-            PasswordBox data = button.CommandParameter as PasswordBox; //Assign the passwordbox that is binded using commandparameter
+            PasswordBox passwordBox = button.CommandParameter as PasswordBox; //Assign the passwordbox that is binded using commandparameter
             if (ShowPasswordBox.IsChecked == true)
             {
-                data.Password = PasswordShow.Text;          //Assign the textbox2 data to passwordbox
+                passwordBox.Password = PasswordShow.Text;          //Assign the textbox2 data to passwordbox
             }
             _parent.WaitWindow.Title = "Processing...";
             _parent.WaitWindow.RedText.Text = "QR Code is being generated!";
@@ -329,7 +329,7 @@ namespace App.Views
                 if (SSIDTextBox.Text == ""
                 || BString == ""
                 || SecString == ""
-                || data.Password == "")
+                || passwordBox.Password == "")
                 {
                     result = 0;
                 }
@@ -404,7 +404,7 @@ namespace App.Views
             if (WifiGrid.IsEnabled && ServerGrid.IsEnabled)
             {
                 myBarcode.barcode_Value += ";Wifi,SSID:" + (_enableEnc ? SymmetricalEncrypt(SSIDTextBox.Text) : SSIDTextBox.Text)
-                + ";Wifi,PASSWORD:" + (_enableEnc ? SymmetricalEncrypt(data.Password) : data.Password)
+                + ";Wifi,PASSWORD:" + (_enableEnc ? SymmetricalEncrypt(passwordBox.Password) : passwordBox.Password)
                 + ";Wifi,BAND:" + (_enableEnc ? SymmetricalEncrypt(BString) : BString)
                 + ";Wifi,SUITE:" + (_enableEnc ? SymmetricalEncrypt(SecString) : SecString);
 
@@ -413,7 +413,7 @@ namespace App.Views
             {
                 myBarcode.barcode_Value += 
                   "Wifi,SSID:" + (_enableEnc ? SymmetricalEncrypt(SSIDTextBox.Text) : SSIDTextBox.Text)
-                + ";Wifi,PASSWORD:" + (_enableEnc ? SymmetricalEncrypt(data.Password) : data.Password)
+                + ";Wifi,PASSWORD:" + (_enableEnc ? SymmetricalEncrypt(passwordBox.Password) : passwordBox.Password)
                 + ";Wifi,BAND:" + (_enableEnc ? SymmetricalEncrypt(BString) : BString)
                 + ";Wifi,SUITE:" + (_enableEnc ? SymmetricalEncrypt(SecString) : SecString);
 
@@ -430,8 +430,7 @@ namespace App.Views
                                                         myBarcode.img.data, myBarcode.img.rowStride);
 
             //Prepare the bitmap encoder
-            BitmapEncoder encoder;
-            encoder = new BmpBitmapEncoder();
+            BitmapEncoder encoder = new BmpBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(image));
             Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode");
             if (FileName.Text == "")
@@ -439,10 +438,10 @@ namespace App.Views
                 FileName.Text = DateTime.Now.ToString("dd_MM_yyyy - hh-mm-ss");
             }
             var fileName = AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode/" + FileName.Text + ".bmp";
-            var fileName2 = AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode/" + (_enableEnc ? "Encrypted " : "Un-Encrypted") + FileName.Text + ".txt";
+            var textFileName = AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode/" + (_enableEnc ? "Encrypted " : "Un-Encrypted") + FileName.Text + ".txt";
             try
             {
-                File.WriteAllText(fileName2, myBarcode.barcode_Value);
+                File.WriteAllText(textFileName, myBarcode.barcode_Value);
             }
             catch
             {
@@ -871,8 +870,7 @@ namespace App.Views
                                                                     Helpers.BppToPixelFormat(myBarcode.img.bpp), Helpers.bppToBitmapPalette(myBarcode.img.bpp),
                                                                     myBarcode.img.data, myBarcode.img.rowStride);
 
-                        BitmapEncoder encoder;
-                        encoder = new BmpBitmapEncoder();
+                        BitmapEncoder encoder = new BmpBitmapEncoder();
                         encoder.Frames.Add(BitmapFrame.Create(image));
 
                         Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode");
@@ -880,10 +878,10 @@ namespace App.Views
                         FileName.Text = csvTable.Rows.Count > 0 ? csvTable.Rows[0][0].ToString() : csvTable.Columns[0].ToString();
 
                         var fileName = AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode/" + FileName.Text + ".bmp";
-                        var fileName2 = AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode/" + "Encrypted " + FileName.Text + ".txt";
+                        var textFileName = AppDomain.CurrentDomain.BaseDirectory + "ConfigureByBarcode/" + "Encrypted " + FileName.Text + ".txt";
                         try
                         {
-                            File.WriteAllText(fileName2, myBarcode.barcode_Value);
+                            File.WriteAllText(textFileName, myBarcode.barcode_Value);
                         }
                         catch
                         {

@@ -463,8 +463,6 @@ namespace App.Views
                 Directory.CreateDirectory("." + "\\messages");
             }                
 
-            string[] files = Directory.GetFiles("." + "\\messages", "*.ig");
-
             // Load fonts for ImageGen to use (either in building ImageGen object or rendering preview)
             CoreNet.ImageGen.Text.LoadFont("arial", @"C:\Windows\Fonts\arial.ttf");
             CoreNet.ImageGen.Text.LoadFont("impact", @"C:\Windows\Fonts\impact.ttf");
@@ -570,22 +568,21 @@ namespace App.Views
                 if (ObjectsList.SelectedItem != null && e.LeftButton == System.Windows.Input.MouseButtonState.Pressed)
                 {
                     Point p = e.GetPosition(ObjectsList);  
-                    var tempobj = ((KeyValuePair<int, CoreNet.ImageGen.imagesBase>)ObjectsList.SelectedItem).Value;
+                    var element = ((KeyValuePair<int, CoreNet.ImageGen.imagesBase>)ObjectsList.SelectedItem).Value;
 
                     // A pointer left of or above the canvas, or an out-of-bound flag of 1 on the
                     // object, ends the drag. The flags are cleared so the next press can drag
                     // again.
-                    if (p.X < 0 || p.Y < 0 || tempobj.OutOfBoundX == 1 || tempobj.OutOfBoundY == 1)
+                    if (p.X < 0 || p.Y < 0 || element.OutOfBoundX == 1 || element.OutOfBoundY == 1)
                     {
-                        tempobj.OutOfBoundX = 0;
-                        tempobj.OutOfBoundY = 0;
+                        element.OutOfBoundX = 0;
+                        element.OutOfBoundY = 0;
                         e.Handled = true;
                         ObjectsList.ReleaseMouseCapture();
                         isMouseCapture = false;
                         return;
                     }
 
-                    var pte = PresentationSource.FromVisual(this);
                     uint sysDpiXint, sysDpiYint;
 
                     CoreNet.Common.Helpers.GetSystemDpi(out sysDpiXint, out sysDpiYint);
@@ -601,31 +598,31 @@ namespace App.Views
 
                     // Pixel delta over pixels per inch gives inches, rounded to 5 places: 72 px at
                     // 144 px/in adds 0.5 in.
-                    tempobj.x_Position = (tempobj.obj.x + Math.Round((p.X - Relative.X) / _xScale, 5)).ToString();
-                    tempobj.y_Position = (tempobj.obj.y + Math.Round((p.Y - Relative.Y) / _yScale, 5)).ToString();
+                    element.x_Position = (element.obj.x + Math.Round((p.X - Relative.X) / _xScale, 5)).ToString();
+                    element.y_Position = (element.obj.y + Math.Round((p.Y - Relative.Y) / _yScale, 5)).ToString();
 
 
                     // Rounds the position down to a grid cell of SmallStep × Scale × dpiFactor
                     // pixels. At 96 dpi and zoom 1, SmallStep is 6 and the cell is 18.75 px, so an
                     // object at 0.3 in (28.8 px) snaps to 18.75 px, which is 0.1953 in.
-                    double snapTox = (tempobj.obj.x * _xScale - tempobj.obj.x * _xScale % (SmallStep * Scale * dpiFactorX)) / _xScale;
-                    double snapToy = (tempobj.obj.y * _yScale - tempobj.obj.y * _yScale % (SmallStep * Scale * dpiFactorY)) / _yScale;
+                    double snapTox = (element.obj.x * _xScale - element.obj.x * _xScale % (SmallStep * Scale * dpiFactorX)) / _xScale;
+                    double snapToy = (element.obj.y * _yScale - element.obj.y * _yScale % (SmallStep * Scale * dpiFactorY)) / _yScale;
                     if (snapToGrid)
                     {
                         
 
-                        if (tempobj.obj.x != snapTox)
+                        if (element.obj.x != snapTox)
                         {
-                            tempobj.x_Position = (snapTox).ToString();                            
+                            element.x_Position = snapTox.ToString();                            
                             // Moves the reference point to the snapped position plus the grab
                             // offset, so the next delta is measured from where the object now sits
                             // rather than from where the pointer was.
-                            p.X = tempobj.obj.x * _xScale + X_Diff;
+                            p.X = element.obj.x * _xScale + X_Diff;
                         }
-                        if (tempobj.obj.y != snapToy)
+                        if (element.obj.y != snapToy)
                         {
-                            tempobj.y_Position = (snapToy).ToString();
-                            p.Y = tempobj.obj.y * _yScale + Y_Diff;
+                            element.y_Position = snapToy.ToString();
+                            p.Y = element.obj.y * _yScale + Y_Diff;
                         }
                     }
                     Relative = p;
@@ -741,11 +738,8 @@ namespace App.Views
             GridXViewPort = SmallStep * Scale * dpiFactorX;
             GridYViewPort = SmallStep * Scale * dpiFactorY;
 
-            double tempXStart = (HoriontalRuler.ActualWidth - ObjectsList.Width) / 2;
-            double tempYStart = (VerticalRuler.ActualWidth - ObjectsList.Height) / 2;
-
-            GridXStartViewPort = tempXStart;
-            GridYStartViewPort = tempYStart;
+            GridXStartViewPort = (HoriontalRuler.ActualWidth - ObjectsList.Width) / 2;
+            GridYStartViewPort = (VerticalRuler.ActualWidth - ObjectsList.Height) / 2;
             
             SmartRuler();
             UpdateIGDim();
@@ -980,11 +974,8 @@ namespace App.Views
 
             // Centers the grid origin on half of the ruler length left beside the canvas, e.g.
             // (800 - 750) / 2 = 25.
-            double tempXStart = (HoriontalRuler.ActualWidth - ObjectsList.Width) / 2;
-            double tempYStart = (VerticalRuler.ActualWidth - ObjectsList.Height) / 2;
-
-            GridXStartViewPort = tempXStart;
-            GridYStartViewPort = tempYStart;
+            GridXStartViewPort = (HoriontalRuler.ActualWidth - ObjectsList.Width) / 2;
+            GridYStartViewPort = (VerticalRuler.ActualWidth - ObjectsList.Height) / 2;
 
             SaveNewEnable = true;
             SaveEnable = true;
@@ -1049,13 +1040,10 @@ namespace App.Views
             GridXViewPort = SmallStep * Scale * dpiFactorX;
             GridYViewPort = SmallStep * Scale * dpiFactorY;
 
-            double tempXStart = (HoriontalRuler.ActualWidth - ObjectsList.Width) / 2;
+            GridXStartViewPort = (HoriontalRuler.ActualWidth - ObjectsList.Width) / 2;
             // The vertical ruler is rotated by a LayoutTransform, so its ActualWidth is its length
             // along the vertical axis.
-            double tempYStart = (VerticalRuler.ActualWidth - ObjectsList.Height) / 2;
-
-            GridXStartViewPort = tempXStart;
-            GridYStartViewPort = tempYStart;
+            GridYStartViewPort = (VerticalRuler.ActualWidth - ObjectsList.Height) / 2;
             gridBackgroundBrush.Viewport = new Rect(GridXStartViewPort, GridYStartViewPort, GridXViewPort, GridYViewPort);
 
             UpdateIGDim();
@@ -1266,8 +1254,8 @@ namespace App.Views
         {
             // PresentationSource is null while the control is not in a window, and the monitor dpi
             // then stays 0.
-            var pte = PresentationSource.FromVisual(this);
-            if (pte != null)
+            var presentationSource = PresentationSource.FromVisual(this);
+            if (presentationSource != null)
             {
                 //Find monitor dpi
                 CoreNet.Common.Helpers.GetSystemDpi(out _x_dpi_int, out _y_dpi_int);
@@ -1293,9 +1281,6 @@ namespace App.Views
         readonly double min = 0.4;
         private void Canvas_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            Point sysDpi = new Point();
-            sysDpi = DipHelper.GetSystemDpi();
-
             // Each notch changes zoom by 0.2, clamped to 0.4 to 2.0: 1.9 goes to 2.0 and 0.5 goes
             // to 0.4.
             if (e.Delta > 0)
@@ -1360,7 +1345,6 @@ namespace App.Views
         /// </summary>
         private void Image_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var pte = PresentationSource.FromVisual(this);
             uint sysDpiXint, sysDpiYint;
             CoreNet.Common.Helpers.GetSystemDpi(out sysDpiXint, out sysDpiYint);
 
@@ -1547,11 +1531,11 @@ namespace App.Views
                 if (ObjectsTree.SelectedItem!=null)
                 {
                     KeyValuePair<int, CoreNet.ImageGen.imagesBase> rawdata = (KeyValuePair<int, CoreNet.ImageGen.imagesBase>)(ObjectsTree.SelectedItem);
-                    CoreNet.ImageGen.imagesBase blah;
+                    CoreNet.ImageGen.imagesBase element;
                     if ((ObjectsList.ItemsSource as ObservableDictionary<int, CoreNet.ImageGen.imagesBase>).TryGetValue
-                        (rawdata.Key + 1, out blah))
+                        (rawdata.Key + 1, out element))
                     {
-                        KeyValuePair<int, CoreNet.ImageGen.imagesBase> data = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>(rawdata.Key + 1, blah);
+                        KeyValuePair<int, CoreNet.ImageGen.imagesBase> data = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>(rawdata.Key + 1, element);
                         ObjectsList.Focus();
                         ObjectsList.SelectedItem = data;
                         ObjectsTree.SelectedItem = data;
@@ -1559,10 +1543,10 @@ namespace App.Views
                 }
                 else
                 {
-                    CoreNet.ImageGen.imagesBase blah;
-                    if ((ObjectsList.ItemsSource as ObservableDictionary<int, CoreNet.ImageGen.imagesBase>).TryGetValue(0, out blah))
+                    CoreNet.ImageGen.imagesBase element;
+                    if ((ObjectsList.ItemsSource as ObservableDictionary<int, CoreNet.ImageGen.imagesBase>).TryGetValue(0, out element))
                     {
-                        KeyValuePair<int, CoreNet.ImageGen.imagesBase> data = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>(0, blah);
+                        KeyValuePair<int, CoreNet.ImageGen.imagesBase> data = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>(0, element);
                         ObjectsList.Focus();
                         ObjectsList.SelectedItem = data;
                         ObjectsTree.SelectedItem = data;
@@ -1590,7 +1574,7 @@ namespace App.Views
             {
                 if (Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl))
                 {
-                    if (Keyboard.IsKeyDown(Key.X) || Keyboard.IsKeyDown(Key.X))
+                    if (Keyboard.IsKeyDown(Key.X))
                     {
                         PasteCount = 0;
                         CopyObject = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>();
@@ -1599,7 +1583,7 @@ namespace App.Views
                         PasteEnable = true;
                         paste.IsEnabled = true;
                     }
-                    else if (Keyboard.IsKeyDown(Key.C) || Keyboard.IsKeyDown(Key.C))
+                    else if (Keyboard.IsKeyDown(Key.C))
                     {
                         PasteCount = 0;
                         CutObject = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>();
@@ -1608,7 +1592,7 @@ namespace App.Views
                         PasteEnable = true;
                         paste.IsEnabled = true;
                     }
-                    else if (Keyboard.IsKeyDown(Key.V) || Keyboard.IsKeyDown(Key.V))
+                    else if (Keyboard.IsKeyDown(Key.V))
                     {
                         if (paste.IsEnabled)
                         {
@@ -1655,7 +1639,7 @@ namespace App.Views
                 CopyObject = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>();
                 CutObject = new KeyValuePair<int, CoreNet.ImageGen.imagesBase>(((KeyValuePair<int, CoreNet.ImageGen.imagesBase>)ObjectsList.SelectedItem).Key, (CoreNet.ImageGen.imagesBase)((KeyValuePair<int, CoreNet.ImageGen.imagesBase>)ObjectsList.SelectedItem).Value.Clone());
                 // Removing the key here lets the later paste add under the same key while it is free.
-                IgFile.imgObjs.Remove((CutObject).Key);
+                IgFile.imgObjs.Remove(CutObject.Key);
                 NotifyPropertyChanged("IgFile.imgObjs");
 
                 PasteEnable = true;
@@ -1857,7 +1841,7 @@ namespace App.Views
 
         private void ScaleEdit_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 double doubleResult;
                 Double.TryParse(ScaleEdit.Text, out doubleResult);
