@@ -272,7 +272,7 @@ namespace CoreNet.ImageGen
                     // format is written exactly as stored, with no translation through the lookup
                     // tables. A null format throws here, and the method then returns an empty
                     // string.
-                    writer.WriteAttributeString("format", format);
+                    writer.WriteAttributeString("format", format.ToString());
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");
                     writer.WriteAttributeString("offset", offset.ToString());
@@ -325,7 +325,7 @@ namespace CoreNet.ImageGen
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("parameter");
-                writer.WriteAttributeString("format", format);
+                writer.WriteAttributeString("format", format.ToString());
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("parameter");

@@ -128,7 +128,7 @@ namespace CoreNet.ImageGen
                     writer.WriteAttributeString("color", "0x" + color.ToString("X"));
                     writer.WriteEndElement();
                     writer.WriteStartElement("parameter");
-                    writer.WriteAttributeString("format", format);
+                    writer.WriteAttributeString("format", format.ToString());
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                 }
@@ -171,7 +171,7 @@ namespace CoreNet.ImageGen
                         writer.WriteAttributeString("Rotation", Rotation.ToString());
                         writer.WriteEndElement();
                 writer.WriteStartElement("parameter");
-                writer.WriteAttributeString("format", format);
+                writer.WriteAttributeString("format", format.ToString());
                 writer.WriteEndElement();
                 writer.WriteStartElement("parameter");
                 writer.WriteAttributeString("pt_Size", pt_Size.ToString());
