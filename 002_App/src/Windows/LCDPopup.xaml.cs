@@ -128,7 +128,7 @@ namespace App.Windows
             }
         }
         /// <summary>
-        /// Range used by the keystroke check.
+        /// Range used by the keystroke check and on save.
         /// </summary>
         public static bool IsValid(string str)
         {
