@@ -418,20 +418,20 @@ namespace CoreNet.ImageGen
                 switch (igObjs[i].type)
                 {
                     case IG_TYPES.image:
-                        Image imgTmp = new Image(false, this);
-                        imgTmp.LoadIgObj(buf);
-                        imgObjs.Add(imgObjs.Count, imgTmp);
+                        Image image = new Image(false, this);
+                        image.LoadIgObj(buf);
+                        imgObjs.Add(imgObjs.Count, image);
                         break;
                     case IG_TYPES.text:
-                        Text txtTmp = new Text(false, this);
-                        txtTmp.LoadIgObj(buf);
-                        imgObjs.Add(imgObjs.Count, txtTmp);
+                        Text text = new Text(false, this);
+                        text.LoadIgObj(buf);
+                        imgObjs.Add(imgObjs.Count, text);
                         break;
 
                     case IG_TYPES.shape:
-                        Shape shpTmp = new Shape(false, this);
-                        shpTmp.LoadIgObj(buf);
-                        imgObjs.Add(imgObjs.Count, shpTmp);
+                        Shape shape = new Shape(false, this);
+                        shape.LoadIgObj(buf);
+                        imgObjs.Add(imgObjs.Count, shape);
                         break;
                 }
             }
